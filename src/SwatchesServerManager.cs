@@ -122,7 +122,7 @@ public class SwatchesServerManager : MonoBehaviour
 			return;
 
 		if (splitData.Length >= 2) {
-			GameGlobals.ShowPodium = splitData[1] == "1";
+			UserData.ShowPodium = splitData[1] == "1";
 		}
 	}
 

@@ -388,7 +388,7 @@ namespace Swatches.Menu
 				s_levelButtonPositions.Add(levelButton.transform.localPosition);
 				
 				GUIHit guiHit = levelButton.GetComponentInChildren<GUIHit>();
-				string levelName = GameGlobals.GetFinalLevelName(levels[i].m_name);
+				string levelName = UserData.GetFinalLevelName(levels[i].m_name);
 		        Color color = SwatchesColorManager.GetNextRandomColor();
 				
 		        float levelBestTime = UserData.GetLevelBestTime(levelName);

@@ -23,6 +23,7 @@ namespace Swatches.Menu
 		{
 			if (p_value)
 			{
+				if (SwatchesGame.ShowGroupRewards(SwatchesGame.State.GROUPS)) return;
 				SwatchesGame.CurrentState = SwatchesGame.State.GROUPS;
 				
 				Flurry.LogEvent("Groups");
@@ -199,7 +200,7 @@ namespace Swatches.Menu
 				int curLevelCount = 0;
 				for (int i = 0; i < primaryCount; i++)
 				{
-					if (UserData.GetLevelBestTime( GameGlobals.GetFinalLevelName(primaryLevels[i].m_name)) <= 0)
+					if (UserData.GetLevelBestTime( UserData.GetFinalLevelName(primaryLevels[i].m_name)) <= 0)
 						continue;
 					
 					curLevelCount++;
@@ -207,7 +208,7 @@ namespace Swatches.Menu
 				int curLevelCount2 = 0;
 				for (int i = 0; i < secondaryCount; i++)
 				{
-					if (UserData.GetLevelBestTime( GameGlobals.GetFinalLevelName(secondaryLevels[i].m_name)) <= 0)
+					if (UserData.GetLevelBestTime( UserData.GetFinalLevelName(secondaryLevels[i].m_name)) <= 0)
 						continue;
 					
 					curLevelCount2++;
@@ -289,7 +290,7 @@ namespace Swatches.Menu
 				int curLevelCount = 0;
 				for (int i = 0; i < primaryCount; i++)
 				{
-					if (UserData.GetLevelBestTime( GameGlobals.GetFinalLevelName(primaryLevels[i].m_name)) <= 0)
+					if (UserData.GetLevelBestTime( UserData.GetFinalLevelName(primaryLevels[i].m_name)) <= 0)
 						continue;
 					
 					curLevelCount++;

@@ -74,6 +74,7 @@ namespace Swatches.Menu
         /// <param name="p_value">If <c>true</c> it will be activated. Otherwise not.</param>
         public static void Activate(bool p_value)
         {
+            if (p_value && SwatchesGame.ShowLevelPrompts()) return;
 			// Update best time, gets overwritten when activation 
             s_levelBestTime = UserData.GetLevelBestTime(GetLevelID());
             
@@ -550,7 +551,7 @@ namespace Swatches.Menu
             PlaySolveNodeAnim(p_node, 5, true, true, p_delay);
         }
 
-        public static void PlaySolveNodeAnim(EditorSwatchGridNode p_node, int p_count, bool p_horiz, bool p_vert, float p_delay)
+        public static void PlaySolveNodeAnim(EditorSwatchGridNode p_node, int p_count, bool p_horiz, bool p_vert, float p_delay = 0f)
         {
             float steps = EditorSwatchGrid.Instance.GetGridStepSize();
             Vector3 nodePos = p_node.GetBasePosition();

@@ -30,6 +30,7 @@ namespace Swatches.Menu
 		public static void Activate( bool p_value )
 		{
 			if ( p_value ) {
+				if (SwatchesGame.ShowGroupRewards(SwatchesGame.State.SPLASH)) { return; }
 				SwatchesGame.Updating -= new SwatchesGame.UpdatingEventHandler(Update);
 				SwatchesGame.Updating += new SwatchesGame.UpdatingEventHandler(Update);
 				// Logged on every activation, including returns from other menus.

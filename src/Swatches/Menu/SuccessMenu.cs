@@ -114,7 +114,7 @@ namespace Swatches.Menu
 					perfectText.SetActiveRecursively(true);
 				}
 				
-				if(!GameGlobals.ShowPodium)
+				if(!UserData.ShowPodium)
 				{
 					GUIHit podiumButton = ObjectRegister.Get<GUIHit>("success.podium");
 					if(podiumButton != null) podiumButton.gameObject.SetActiveRecursively(false);
