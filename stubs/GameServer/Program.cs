@@ -240,7 +240,7 @@ public class GameServer
 	}
 }
 
-public static class Program
+static class Program
 {
 	public static void Main(string[] p_args)
 	{

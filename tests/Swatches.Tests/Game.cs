@@ -1,0 +1,41 @@
+// Test helper: runs the game in this process through the player's own start and commands, each
+// case with a save folder of its own.
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Game
+{
+	/// <summary>
+	/// Starts the game on a new empty save folder, or on the given one (a restart).
+	/// </summary>
+	public static string Start(string p_dataPath = null)
+	{
+		if (p_dataPath == null)
+			p_dataPath = Path.Combine(Path.GetTempPath(), "swatches-test-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", p_dataPath);
+		// Menus of the previous case close as the game closes them, then the scene goes.
+		Delegate closeAll = typeof(SwatchesGame).GetField("TriggerCloseAll", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) as Delegate;
+		if (closeAll != null)
+			closeAll.DynamicInvoke();
+		typeof(GUIHit).GetField("TriggerMissedAll", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		Engine.Reset();
+		Program.Start();
+		return p_dataPath;
+	}
+
+	/// <summary>
+	/// Runs player commands; gives the screen printed after the last.
+	/// </summary>
+	public static string Do(params string[] p_commands)
+	{
+		string screen = string.Empty;
+		foreach (string command in p_commands)
+			screen = Program.Command(command);
+		return screen;
+	}
+}
