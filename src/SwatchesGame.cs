@@ -54,6 +54,9 @@ public class SwatchesGame : MonoBehaviour
 	{
 		Flurry.Initialize();
 		UserData.Initialize();
+		ScreenOrientationManager.s_allowPortrait = UserData.EnablePortrait;
+		ScreenOrientationManager.s_allowLandscape = UserData.EnableLandscape;
+		ScreenOrientationManager.UpdateAutoRotate();
 
 		// The solves refill once a day.
 		if (UserData.SolvesCollected.Date < DateTime.Now.Date)

@@ -27,7 +27,14 @@ public static class Scenes
 		camera.orthographicSize = 384;
 
 		GameObject gameObj = new GameObject("SwatchesGame");
-		gameObj.AddComponent<SwatchesGame>();
+		SwatchesGame game = gameObj.AddComponent<SwatchesGame>();
+		// Blank clips, named for the sound each plays.
+		game.m_forwardSound = AudioClip.Create("forward", 1, 1, 44100, false);
+		game.m_backwardSound = AudioClip.Create("backward", 1, 1, 44100, false);
+		game.m_failedSound = AudioClip.Create("failed", 1, 1, 44100, false);
+		game.m_successSound = AudioClip.Create("success", 1, 1, 44100, false);
+		game.m_cardUpSound = AudioClip.Create("cardUp", 1, 1, 44100, false);
+		game.m_cardDownSound = AudioClip.Create("cardDown", 1, 1, 44100, false);
 	}
 }
 
@@ -90,7 +97,10 @@ public static class Program
 			break;
 		case "double":
 			Vector3 doublePos = ScreenPos(p_parts[1]);
-			Tap(doublePos);
+			Engine.SetMouse(true, doublePos);
+			Engine.Step();
+			Engine.SetMouse(false, doublePos);
+			Engine.Step();
 			Tap(doublePos);
 			break;
 		case "hold":
@@ -131,8 +141,7 @@ public static class Program
 	{
 		Engine.SetMouse(true, p_pos);
 		Engine.Step();
-		Engine.SetMouse(false, p_pos);
-		Engine.Step();
+		Release(p_pos);
 	}
 
 	private static void Move(Vector3 p_from, Vector3 p_to)
