@@ -36,4 +36,10 @@ public static class GoogleIAB
 	{
 		s_ownedForTest.Add(p_sku);
 	}
+
+	// For tests only: drops every mark, so that nothing stays owned for the next test.
+	public static void ClearOwnedForTest()
+	{
+		s_ownedForTest.Clear();
+	}
 }

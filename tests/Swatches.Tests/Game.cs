@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Swatches.Menu;
 using UnityEngine;
 using Xunit;
 
@@ -23,9 +24,22 @@ public static class Game
 		if (closeAll != null)
 			closeAll.DynamicInvoke();
 		typeof(GUIHit).GetField("TriggerMissedAll", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		// A new process sets billing up again on its first store visit.
+		typeof(StoreMenu).GetField("s_initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		Engine.Reset();
 		Program.Start();
 		return p_dataPath;
+	}
+
+	/// <summary>
+	/// Starts on a save folder set up by p_setup (then saved), as a restart of the game.
+	/// </summary>
+	public static string StartWith(Action p_setup)
+	{
+		string dataPath = Start();
+		p_setup();
+		UserData.Save();
+		return Start(dataPath);
 	}
 
 	/// <summary>

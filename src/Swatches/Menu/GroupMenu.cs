@@ -357,7 +357,7 @@ namespace Swatches.Menu
 			{
 				// A chosen page is pulled back so that it holds a full 25. Example: 27 levels on
 				// page 1 start at index 2 rather than 25, showing levels 3 to 27.
-				fillStart = Mathf.Min(s_curPage * levelCountPerPage, levelCount - levelCountPerPage);
+				fillStart = Mathf.Max(0, Mathf.Min(s_curPage * levelCountPerPage, levelCount - levelCountPerPage));
 			}
 			
 			int fillEnd = Mathf.Min (fillStart + levelCountPerPage, levelCount);
