@@ -127,6 +127,9 @@ public class GameServer
 			return Guid.NewGuid().ToString("N");
 		if (p_form.ContainsKey("gen"))
 		{
+			// A device that has no sync id yet sends its device id: it gets a new one with its code.
+			if (syncID == Field(p_form, "ID").ToLowerInvariant())
+				syncID = Guid.NewGuid().ToString("N");
 			string code = MakeCode();
 			m_syncIDByCode[code] = syncID;
 			return code + ";" + syncID;

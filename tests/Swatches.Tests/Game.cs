@@ -24,6 +24,13 @@ public static class Game
 		if (closeAll != null)
 			closeAll.DynamicInvoke();
 		typeof(GUIHit).GetField("TriggerMissedAll", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		// What a new process starts afresh: the server manager's timers and queue, the quit flag.
+		Type manager = typeof(SwatchesServerManager);
+		manager.GetField("s_lastSync", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -240f);
+		manager.GetField("s_lastTimeSync", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -60f);
+		manager.GetField("connectionTimeBuffer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
+		manager.GetField("queueForURL", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		GameGlobals.Quitting = false;
 		// A new process sets billing up again on its first store visit.
 		typeof(StoreMenu).GetField("s_initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		Engine.Reset();
