@@ -18,11 +18,12 @@ public static class Game
 	{
 		if (p_dataPath == null)
 			p_dataPath = Path.Combine(Path.GetTempPath(), "swatches-test-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", p_dataPath);
-		// Menus of the previous case close as the game closes them, then the scene goes.
+		// Menus of the previous case close as the game closes them, saving in its folder, then the
+		// scene goes.
 		Delegate closeAll = typeof(SwatchesGame).GetField("TriggerCloseAll", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) as Delegate;
 		if (closeAll != null)
 			closeAll.DynamicInvoke();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", p_dataPath);
 		typeof(GUIHit).GetField("TriggerMissedAll", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		// What a new process starts afresh: the server manager's timers and queue, the quit flag.
 		Type manager = typeof(SwatchesServerManager);

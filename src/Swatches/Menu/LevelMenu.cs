@@ -835,12 +835,13 @@ namespace Swatches.Menu
         }
 
         /// <summary>
-        /// Every handler is added with +=. Calling this twice without UnregisterButtons in between
-        /// makes each button fire its handler twice.
+        /// Handlers are removed before they are added, so a second call (a failed restore runs
+        /// Activate inside Activate) still leaves each button firing once.
         /// </summary>
         private static IEnumerator RegisterButtons()
         {
             yield return new WaitForEndOfFrame();
+            UnregisterButtons();
 
             // Register back.button
             GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");
