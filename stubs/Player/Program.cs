@@ -200,6 +200,17 @@ public static class Program
 			screen.AppendLine("  [" + reg.m_ID + "]" + (text != null && text.gameObject.active ? " " + text.text : ""));
 		}
 
+		// Buttons without an id, such as the level buttons: name, text, colour and shown badges.
+		foreach (GUIHit hit in (UnityEngine.Object.FindSceneObjectsOfType(typeof(GUIHit)) as GUIHit[])
+			.Where(h => h.gameObject.active && h.GetComponent<ObjectRegister>() == null && h.GetComponent<EditorSwatchGridNode>() == null)
+			.OrderBy(h => h.name))
+		{
+			TextMesh text = hit.GetComponentInChildren<TextMesh>();
+			string badges = string.Concat(Enumerable.Range(0, hit.transform.childCount).Select(i => hit.transform.GetChild(i).gameObject)
+				.Where(g => g.active && g.GetComponent<TextMesh>() == null).Select(g => " +" + g.name.Replace("(Clone)", "")));
+			screen.AppendLine("  " + hit.name + (text != null ? " " + text.text : "") + " " + Hex(hit.renderer.material.color) + badges);
+		}
+
 		EditorSwatchGrid grid = EditorSwatchGrid.Instance;
 		if (grid != null)
 		{
