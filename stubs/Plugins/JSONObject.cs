@@ -130,16 +130,6 @@ public class JSONObject
 		AddField(p_key, (float)p_value);
 	}
 
-	public void AddField(string p_key, bool p_value)
-	{
-		AddField(p_key, new JSONObject(Type.BOOL) { b = p_value });
-	}
-
-	public void AddField(string p_key, string p_value)
-	{
-		AddField(p_key, new JSONObject(Type.STRING) { str = p_value });
-	}
-
 	// compact JSON; numbers round-trip
 	public string print()
 	{
