@@ -49,11 +49,9 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void SplashStoreShareAndQuit()
+	public void SplashShareAndQuit()
 	{
 		string dataPath = Game.Start();
-		Assert.Contains("state: STORE", Game.Do("tap splash.storeButton"));
-		Assert.Contains("state: SPLASH", Game.Do("tap back.button"));
 		Assert.Contains("url: " + GameGlobals.TwitterShareURL, Game.Do("tap splash.shareButton"));
 
 		UserData.SoundEffects = false;

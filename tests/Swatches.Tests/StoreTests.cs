@@ -18,7 +18,7 @@ public class StoreTests : IDisposable
 	}
 
 	[Fact]
-	public void OpensFromSplash()
+	public void OpensFromSplashAndBackReturns()
 	{
 		Game.Start();
 		string store = Game.Do("tap splash.storeButton");
@@ -26,6 +26,10 @@ public class StoreTests : IDisposable
 		Assert.Contains("[store.buy5Solves] extra 5 solves", store);
 		Assert.Contains("[back.button] back", store);
 		Assert.DoesNotContain("splash.playButton", store);
+		string splash = Game.Do("tap back.button");
+		Assert.Contains("state: SPLASH", splash);
+		Assert.DoesNotContain("store.", splash);
+		Assert.DoesNotContain("back.button", splash);
 	}
 
 	[Fact]
@@ -66,18 +70,6 @@ public class StoreTests : IDisposable
 		string prompt = Game.Do("tap splash.playButton", "tap groups.easyButton", "tap LevelButton_01");
 		Assert.Contains("[removeAds.removeButton] remove ads", prompt);
 		Assert.Contains("state: STORE", Game.Do("tap removeAds.removeButton"));
-	}
-
-	[Fact]
-	public void BackReturnsToSplash()
-	{
-		Game.Start();
-		Game.Do("tap splash.storeButton");
-		string splash = Game.Do("tap back.button");
-		Assert.Contains("state: SPLASH", splash);
-		Assert.DoesNotContain("store.", splash);
-		Assert.DoesNotContain("back.button", splash);
-		Assert.Contains("state: STORE", Game.Do("tap splash.storeButton"));
 	}
 
 	[Fact]
