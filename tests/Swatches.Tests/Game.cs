@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Swatches.Menu;
 using UnityEngine;
 using Xunit;
@@ -48,6 +49,21 @@ public static class Game
 		p_setup();
 		UserData.Save();
 		return Start(dataPath);
+	}
+
+	/// <summary>
+	/// Solves the open level by taps: each palette swatch onto the empty tile whose goal it is.
+	/// </summary>
+	public static string Solve(string p_screen)
+	{
+		while (true)
+		{
+			Match palette = Regex.Match(p_screen, @"(g_\d+_\d+) palette (#\w{6})");
+			if (!palette.Success) return p_screen;
+			Match board = Regex.Match(p_screen, @"(g_\d+_\d+) board empty goal " + palette.Groups[2].Value);
+			if (!board.Success) return p_screen;
+			p_screen = Do("tap " + palette.Groups[1].Value, "tap " + board.Groups[1].Value);
+		}
 	}
 
 	/// <summary>

@@ -36,13 +36,6 @@ public class LevelTests
 		return Game.Do("tap " + PaletteFor(p_screen, p_tile), "tap " + p_tile);
 	}
 
-	private static string Solve(string p_screen)
-	{
-		foreach (string tile in Board(p_screen).Where(kv => kv.Value[0] == "board" && kv.Value[1] == "empty").Select(kv => kv.Key).ToList())
-			p_screen = Place(p_screen, tile);
-		return p_screen;
-	}
-
 	[Fact]
 	public void SelectedSwatchGoesOnTheTappedTile()
 	{
@@ -109,7 +102,7 @@ public class LevelTests
 		Open("easyButton", 1);
 		UserData.ShowPodium = true;
 		UserData.SetWorldAverageLevelTime("simple_02", 100f);
-		string screen = Solve(Game.Do("wait 3.04")); // a time whose hundredths round up
+		string screen = Game.Solve(Game.Do("wait 3.04")); // a time whose hundredths round up
 		string time = Regex.Match(screen, @"\[success.currentTime\] (\d\d:\d\d:\d\d) nice!").Groups[1].Value;
 		Assert.StartsWith("00:0", time);
 		Assert.Contains("[success.personalTime] " + time, screen);
@@ -129,7 +122,7 @@ public class LevelTests
 	[InlineData("tap back.button", "state: LEVELS")]
 	public void SuccessScreenLeadsOn(string p_command, string p_expected)
 	{
-		Solve(Open("easyButton", 1));
+		Game.Solve(Open("easyButton", 1));
 		string screen = Game.Do(p_command);
 		Assert.Contains(p_expected, screen);
 		Assert.DoesNotContain("[success.", screen);
@@ -138,11 +131,11 @@ public class LevelTests
 	[Fact]
 	public void BestTimeAndPerfectAreKept()
 	{
-		string screen = Solve(Open("easyButton", 1));
+		string screen = Game.Solve(Open("easyButton", 1));
 		string best = Regex.Match(screen, @"\[success.currentTime\] (\S+)").Groups[1].Value;
 		// A slower, roundabout solve keeps both.
 		screen = Place(Game.Do("tap level.reset", "wait 5"), "g_1_2");
-		screen = Solve(Game.Do("tap g_1_2", "tap " + Board(screen).First(kv => kv.Value[0] == "palette" && kv.Value[1] == "empty").Key));
+		screen = Game.Solve(Game.Do("tap g_1_2", "tap " + Board(screen).First(kv => kv.Value[0] == "palette" && kv.Value[1] == "empty").Key));
 		Assert.DoesNotContain("new personal", screen);
 		Assert.Contains("[success.personalTime] " + best, screen);
 		Assert.DoesNotContain("[success.perfect", screen);
@@ -278,7 +271,7 @@ public class LevelTests
 		string screen = Game.Do("tap splash.playButton", "tap tutorial.goalBoardText");
 		screen = Game.Do("tap " + Board(screen).First(kv => kv.Value[1] == "#ff5500").Key, "tap g_1_2", "tap tutorial.thatsItText");
 		Assert.DoesNotContain("[level.wand]", screen);
-		Solve(screen);
+		Game.Solve(screen);
 		Assert.True(UserData.HasFinishedALevel);
 		Assert.True(UserData.GetLevelBestTime("simple_01") > 0f);
 		screen = Game.Do("tap success.next");
@@ -292,7 +285,7 @@ public class LevelTests
 		Open("easyButton", 1);
 		Assert.DoesNotContain("sound:", Game.Do("tap g_1_2"));
 		string screen = Game.Do("tap g_1_0", "tap g_2_0");
-		Assert.Contains("[success.perfectText] perfect", Solve(screen));
+		Assert.Contains("[success.perfectText] perfect", Game.Solve(screen));
 	}
 
 	[Fact]

@@ -15,17 +15,6 @@ public class MenuTests
 	}
 
 	// Solves the open level as a player does: each palette swatch onto the board tile of its goal.
-	private static string Solve(string p_screen)
-	{
-		while (true)
-		{
-			Match palette = Regex.Match(p_screen, @"(g_\d+_\d+) palette (#\w{6})");
-			if (!palette.Success) return p_screen;
-			Match board = Regex.Match(p_screen, @"(g_\d+_\d+) board empty goal " + palette.Groups[2].Value);
-			p_screen = Game.Do("tap " + palette.Groups[1].Value, "tap " + board.Groups[1].Value);
-		}
-	}
-
 	private static List<GameObject> LevelButtons()
 	{
 		return (UnityEngine.Object.FindSceneObjectsOfType(typeof(Transform)) as Transform[])
@@ -215,7 +204,7 @@ public class MenuTests
 		step = Game.Do("tap tutorial.thatsItText");
 		Assert.Contains("state: LEVEL", step);
 		Assert.DoesNotContain("back.button", step);
-		Assert.Contains("state: SUCCESS", Solve(step));
+		Assert.Contains("state: SUCCESS", Game.Solve(step));
 		Assert.True(UserData.HasFinishedALevel);
 	}
 
