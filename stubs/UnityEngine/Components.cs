@@ -133,7 +133,6 @@ namespace UnityEngine
 	{
 		internal Color m_color = Color.white;
 		internal Vector2 m_mainTextureScale = Vector2.one;
-		internal Vector2 m_mainTextureOffset;
 		internal Shader m_shader;
 
 		Material() { }
@@ -144,12 +143,10 @@ namespace UnityEngine
 			name = p_source.name;
 			m_color = p_source.m_color;
 			m_mainTextureScale = p_source.m_mainTextureScale;
-			m_mainTextureOffset = p_source.m_mainTextureOffset;
 			m_shader = p_source.m_shader;
 		}
 		public Color color { get { return m_color; } set { m_color = value; } }
 		public Vector2 mainTextureScale { get { return m_mainTextureScale; } set { m_mainTextureScale = value; } }
-		public Vector2 mainTextureOffset { get { return m_mainTextureOffset; } set { m_mainTextureOffset = value; } }
 		public Shader shader { get { return m_shader; } set { m_shader = value; } }
 	}
 
@@ -237,17 +234,7 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public static List<string> PlayedClips = new List<string>();
-
-		internal AudioClip m_clip;
-		internal float m_volume = 1;
-		internal bool m_mute;
-
-		public AudioClip clip { get { return m_clip; } set { m_clip = value; } }
-		public float volume { get { return m_volume; } set { m_volume = value; } }
-		public bool mute { get { return m_mute; } set { m_mute = value; } }
-		public void Play() { if (m_clip != null) PlayedClips.Add(m_clip.name); }
 		public void PlayOneShot(AudioClip p_clip) { if (p_clip != null) PlayedClips.Add(p_clip.name); }
-		public void PlayOneShot(AudioClip p_clip, float p_volume) { PlayOneShot(p_clip); }
 	}
 
 	// Orthographic camera: the screen point at the centre of its pixel rect is its world position.
@@ -259,7 +246,6 @@ namespace UnityEngine
 
 		public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
 		public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
-		public float aspect { get { return pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1; } }
 
 		float UnitsPerPixel { get { return orthographicSize / (pixelHeight / 2f); } }
 		Vector2 PixelCentre { get { return new Vector2(Screen.width * rect.x + pixelWidth / 2f, Screen.height * rect.y + pixelHeight / 2f); } }

@@ -230,11 +230,10 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float timeScale = 1;
 
 		internal static void Advance()
 		{
-			deltaTime = Engine.FrameStep * timeScale;
+			deltaTime = Engine.FrameStep;
 			time += deltaTime;
 			realtimeSinceStartup += Engine.FrameStep;
 			frameCount++;
@@ -243,7 +242,6 @@ namespace UnityEngine
 		{
 			time = deltaTime = realtimeSinceStartup = 0;
 			frameCount = 0;
-			timeScale = 1;
 		}
 	}
 
@@ -279,11 +277,8 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object p_message) { Console.Error.WriteLine("[log] " + p_message); }
-		public static void Log(object p_message, Object p_context) { Log(p_message); }
 		public static void LogWarning(object p_message) { Console.Error.WriteLine("[warning] " + p_message); }
-		public static void LogWarning(object p_message, Object p_context) { LogWarning(p_message); }
 		public static void LogError(object p_message) { Console.Error.WriteLine("[error] " + p_message); }
-		public static void LogError(object p_message, Object p_context) { LogError(p_message); }
 		public static void LogException(Exception p_exception) { Console.Error.WriteLine("[exception] " + p_exception); }
 	}
 }

@@ -89,7 +89,6 @@ namespace UnityEngine
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component[] GetComponents(Type p_type) { return (Component[])Find(p_type, false, typeof(Component)); }
-		public T[] GetComponents<T>() { return (T[])Find(typeof(T), false, typeof(T)); }
 		public Component GetComponentInChildren(Type p_type)
 		{
 			List<GameObject> all = new List<GameObject>();
@@ -137,7 +136,6 @@ namespace UnityEngine
 		public Component GetComponent(Type p_type) { return m_gameObject.GetComponent(p_type); }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 		public Component[] GetComponents(Type p_type) { return m_gameObject.GetComponents(p_type); }
-		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
 		public Component GetComponentInChildren(Type p_type) { return m_gameObject.GetComponentInChildren(p_type); }
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
 		public Component[] GetComponentsInChildren(Type p_type) { return m_gameObject.GetComponentsInChildren(p_type); }
@@ -197,6 +195,5 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator p_routine) { return Engine.StartCoroutine(this, p_routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 	}
 }

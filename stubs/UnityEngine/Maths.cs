@@ -131,21 +131,14 @@ namespace UnityEngine
 		public static Color red { get { return new Color(1, 0, 0, 1); } }
 		public static Color green { get { return new Color(0, 1, 0, 1); } }
 		public static Color blue { get { return new Color(0, 0, 1, 1); } }
-		// Unity's gamma and linear use the sRGB curves.
+		// Unity's gamma uses the sRGB curve.
 		public Color gamma { get { return new Color(ToGamma(r), ToGamma(g), ToGamma(b), a); } }
-		public Color linear { get { return new Color(ToLinear(r), ToLinear(g), ToLinear(b), a); } }
 		static float ToGamma(float v)
 		{
 			if (v <= 0) return 0;
 			if (v <= 0.0031308f) return 12.92f * v;
 			if (v < 1) return 1.055f * (float)Math.Pow(v, 0.41666f) - 0.055f;
 			return (float)Math.Pow(v, 0.45454545f);
-		}
-		static float ToLinear(float v)
-		{
-			if (v <= 0.04045f) return v / 12.92f;
-			if (v < 1) return (float)Math.Pow((v + 0.055f) / 1.055f, 2.4f);
-			return (float)Math.Pow(v, 2.2f);
 		}
 		public float this[int i]
 		{
@@ -180,7 +173,6 @@ namespace UnityEngine
 		public float yMin { get { return y; } }
 		public float xMax { get { return x + width; } }
 		public float yMax { get { return y + height; } }
-		public Vector2 center { get { return new Vector2(x + width / 2, y + height / 2); } }
 		public bool Contains(Vector2 p) { return p.x >= x && p.x < xMax && p.y >= y && p.y < yMax; }
 		public bool Contains(Vector3 p) { return Contains((Vector2)p); }
 		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }

@@ -88,9 +88,7 @@ namespace UnityEngine
 		}
 
 		public void Call(string p_method, params object[] p_args) { Record(p_method, p_args); }
-		public T Call<T>(string p_method, params object[] p_args) { Record(p_method, p_args); return default(T); }
 		public void CallStatic(string p_method, params object[] p_args) { Record(p_method, p_args); }
-		public T CallStatic<T>(string p_method, params object[] p_args) { Record(p_method, p_args); return default(T); }
 		public T GetStatic<T>(string p_field)
 		{
 			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(p_field) : default(T);

@@ -68,7 +68,6 @@ namespace UnityEngine
 		}
 
 		public static Object Instantiate(Object p_original) { return Clone(p_original); }
-		public static T Instantiate<T>(T p_original) where T : Object { return (T)Clone(p_original); }
 
 		static Object Clone(Object p_original)
 		{

@@ -412,7 +412,7 @@ public class LevelTests
 		template.GetComponent<MeshFilter>().sharedMesh.vertices = new Vector3[] { Vector3.zero, Vector3.right };
 		template.AddComponent<OffsetGUIMesh>().m_amount = new Vector3(0, 5, 0);
 		Mesh shared = template.GetComponent<MeshFilter>().sharedMesh;
-		GameObject label = UnityEngine.Object.Instantiate(template);
+		GameObject label = (GameObject)UnityEngine.Object.Instantiate(template);
 		Mesh own = label.GetComponent<MeshFilter>().sharedMesh;
 		Assert.Equal(new Vector3[] { new Vector3(0, 5, 0), new Vector3(1, 5, 0) }, own.vertices);
 		Assert.Equal(new Vector3[] { Vector3.zero, Vector3.right }, shared.vertices);
