@@ -79,6 +79,7 @@ public class GUIHit : MonoBehaviour
 		}
 		else if (Input.GetMouseButtonUp(0))
 		{
+			GUIHit pressed = s_pressed;
 			if (s_pressed != null)
 			{
 				s_pressed.m_dragOffset = Vector3.zero;
@@ -93,7 +94,9 @@ public class GUIHit : MonoBehaviour
 			{
 				if (TriggerMissedAll != null) TriggerMissedAll();
 			}
-			else if (!hit.m_ignoreTrigger)
+			// Only the hit that the press began on fires; a pressed hit that ignores its own
+			// trigger (a dragged tile) hands the release to the hit it is dropped on.
+			else if ((hit == pressed || (pressed != null && pressed.m_ignoreTrigger)) && !hit.m_ignoreTrigger)
 			{
 				// A second release on the same hit within 0.3 s is a double tap instead.
 				if (hit == s_lastReleased && now - s_lastReleaseTime <= s_doubleTime)

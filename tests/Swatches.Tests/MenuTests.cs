@@ -104,7 +104,8 @@ public class MenuTests
 		Assert.Equal("LevelButton_00", LevelButtons()[0].name);
 		Assert.Contains("[levels.title] medium levels", Game.Do("tap levels.prev"));
 
-		Assert.Contains("[levels.title] hard levels", Game.Do("swipe left"));
+		// A swipe over the level buttons turns the page and opens no level.
+		Assert.Contains("[levels.title] hard levels", Game.Do("drag LevelButton_01 LevelButton_00"));
 		Assert.Contains("[levels.title] medium levels", Game.Do("swipe right"));
 		string level = Game.Do("tap LevelButton_01");
 		Assert.Contains("state: LEVEL", level);
@@ -167,7 +168,8 @@ public class MenuTests
 		Assert.Contains("state: CREDITS", Game.Do("tap groups.optionsButton", "tap options.creditsButton"));
 		Assert.Contains("state: OPTIONS", Game.Do("tap back.button"));
 		Game.Do("tap options.creditsButton");
-		Assert.Contains("state: OPTIONS", Game.Do("tap 60 740"));
+		// A tap on a point no button covers.
+		Assert.Contains("state: OPTIONS", Game.Do("tap 512 100"));
 		Assert.Contains("state: GROUPS", Game.Do("tap back.button"));
 	}
 
