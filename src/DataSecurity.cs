@@ -36,7 +36,10 @@ public static class DataSecurity
 	// lower-case hex md5 of the UTF-8 text
 	public static string Md5Sum(string p_text)
 	{
-		return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(p_text)));
+		StringBuilder hex = new StringBuilder();
+		foreach (byte b in MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(p_text)))
+			hex.Append(b.ToString("x2"));
+		return hex.ToString();
 	}
 
 	public static string GetDataKey(string p_data)

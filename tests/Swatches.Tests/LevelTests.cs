@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -101,21 +102,39 @@ public class LevelTests
 	{
 		Open("easyButton", 1);
 		UserData.ShowPodium = true;
-		UserData.SetWorldAverageLevelTime("simple_02", 100f);
-		string screen = Game.Solve(Game.Do("wait 3.04")); // a time whose hundredths round up
+		UserData.SetWorldAverageLevelTime("simple_02", 4.9999966f);
+		string screen = Game.Solve(Game.Do("wait 1.04")); // a time whose hundredths round up
 		string time = Regex.Match(screen, @"\[success.currentTime\] (\d\d:\d\d:\d\d) nice!").Groups[1].Value;
 		Assert.StartsWith("00:0", time);
 		Assert.Contains("[success.personalTime] " + time, screen);
 		Assert.Contains("[success.personalLabel] new personal best!", screen);
-		Assert.Contains("[success.worldTime] 01:40:00", screen);
+		Assert.Contains("[success.worldTime] 00:05:00", screen);
 		Assert.Contains("[success.trophy]", screen);
 		Assert.Contains("[success.perfectText] perfect", screen);
 		Assert.Contains("url: http://scores.example/checkWorldScores.php?id=" + WWW.EscapeURL(DataSecurity.DeviceID) + "&dif=0&lID=1",
 			Game.Do("tap success.podium"));
 	}
 
+	[Fact]
+	public void SolvedTilesRippleAroundTheNodeSize()
+	{
+		Game.Solve(Open("easyButton", 1));
+		EditorSwatchGridNode tile = EditorSwatchGrid.Instance.m_editorNodes.First(n => !n.m_hidden);
+		float least = float.MaxValue;
+		for (float t = 0; t < 1f; t += Engine.FrameStep)
+		{
+			Engine.Step();
+			least = Mathf.Min(least, tile.transform.lossyScale.x / EditorSwatchGrid.NodeSize);
+			Assert.InRange(tile.transform.lossyScale.x / EditorSwatchGrid.NodeSize, 0.79f, 1.01f);
+		}
+		Assert.True(least < 0.9f);
+		Engine.Run(2f);
+		Assert.Equal(EditorSwatchGrid.NodeSize, tile.transform.lossyScale.x, 3);
+	}
+
 	[Theory]
 	[InlineData("tap success.next", "[level.title] simple level 3")]
+	[InlineData("tap level.next", "[level.title] simple level 3")]
 	[InlineData("tap 512 700", "[level.title] simple level 3")]
 	[InlineData("tap level.reset", "[level.title] simple level 2 °")]
 	[InlineData("tap level.previous", "[level.title] simple level 1")]
@@ -230,16 +249,21 @@ public class LevelTests
 		Assert.Contains("state: GROUPS", Game.Do("tap level.next"));
 	}
 
-	// Steps frames; true when a visible tile pulses (its scale leaves the node size).
+	// Steps frames; true when a visible tile pulses: its world scale, read where the frame is drawn
+	// (after the updates, before the end-of-frame coroutines), swells above the node size.
 	private static bool Pulses(float p_seconds)
 	{
-		for (float t = 0; t < p_seconds; t += Engine.FrameStep)
-		{
+		bool pulsed = false;
+		CoroutineManager.StartCoroutine(UntilDrawn(() => pulsed = EditorSwatchGrid.Instance.m_editorNodes.Any(n => !n.m_hidden && n.transform.lossyScale.x > EditorSwatchGrid.NodeSize + 1f)));
+		for (float t = 0; t < p_seconds && !pulsed; t += Engine.FrameStep)
 			Engine.Step();
-			if (EditorSwatchGrid.Instance.m_editorNodes.Any(n => !n.m_hidden && Mathf.Abs(n.transform.localScale.x - EditorSwatchGrid.NodeSize) > 1f))
-				return true;
-		}
-		return false;
+		return pulsed;
+	}
+
+	private static IEnumerator UntilDrawn(Func<bool> p_check)
+	{
+		while (!p_check())
+			yield return null;
 	}
 
 	[Fact]
@@ -248,6 +272,9 @@ public class LevelTests
 		Open("easyButton", 1);
 		Assert.False(Pulses(20f));
 		Assert.True(Pulses(27f));
+		// The pulse ends back at the node size.
+		Engine.Run(1.5f);
+		Assert.All(EditorSwatchGrid.Instance.m_editorNodes, n => Assert.Equal(EditorSwatchGrid.NodeSize, n.transform.lossyScale.x, 3));
 		Open("medButton", 0);
 		Assert.False(Pulses(50f));
 	}

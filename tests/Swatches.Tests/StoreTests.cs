@@ -207,7 +207,7 @@ public class StoreTests : IDisposable
 		Assert.Contains("[groups.easyButtonSplit2] simple 2", groups);
 		Assert.DoesNotContain("[groups.easyButton]", groups);
 		Assert.Contains("[groups.lostButton] lost", groups);
-		Assert.Contains("state: LEVELS", Game.Do("tap groups.easyButtonSplit2"));
+		Assert.Contains("[levels.title] simple2 levels", Game.Do("tap groups.easyButtonSplit2"));
 	}
 
 	// The solves buttons shown are exactly the given ones.

@@ -127,7 +127,7 @@ public static class NoMoreSolvesMenu
             mins--;
         }
 
-        if(mins > 0) {
+        if(mins >= 0) {
             hours--;
         }
 

@@ -57,11 +57,11 @@ namespace Swatches.Menu
 				// buttons.
 				CoroutineManager.StartCoroutine( RegisterButtons() );
 				
-				// Rounds to hundredths, so 12.346 becomes 12.35. The best time is rounded alike, so
-				// a time that just set the record compares equal to it below.
+				// Rounds to hundredths, so 12.346 becomes 12.35. The best time and world average are
+				// rounded alike, so a time that just set the record compares equal to it below.
 				float t = Mathf.Round(LevelMenu.LevelTime * 100.0f) / 100.0f;
 				float pb = Mathf.Round(UserData.GetLevelBestTime(GameGlobals.CurrentLevelID) * 100.0f) / 100.0f;
-				float wAvg = UserData.GetWorldAverageLevelTime(GameGlobals.CurrentLevelID);
+				float wAvg = Mathf.Round(UserData.GetWorldAverageLevelTime(GameGlobals.CurrentLevelID) * 100.0f) / 100.0f;
 					
 				bool perf = LevelMenu.PerfectLevel;
 					
