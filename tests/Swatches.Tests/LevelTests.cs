@@ -124,8 +124,9 @@ public class LevelTests
 		for (float t = 0; t < 1f; t += Engine.FrameStep)
 		{
 			Engine.Step();
-			least = Mathf.Min(least, tile.transform.lossyScale.x / EditorSwatchGrid.NodeSize);
-			Assert.InRange(tile.transform.lossyScale.x / EditorSwatchGrid.NodeSize, 0.79f, 1.01f);
+			float ratio = tile.transform.lossyScale.x / EditorSwatchGrid.NodeSize;
+			Assert.InRange(ratio, 0.79f, 1.01f);
+			least = Mathf.Min(least, ratio);
 		}
 		Assert.True(least < 0.9f);
 		Engine.Run(2f);
