@@ -91,8 +91,10 @@ public static class AndroidDebug
 		}
 		catch(Exception e)
 		{
-			// A failure is logged, and the walk carries on with the caller's next entry.
+			// A failure is logged, and the walk carries on with the caller's next entry at the
+			// caller's depth.
 			LogLine("\tFailed - "+e.Message);
+			tabDepth--;
 		}
 	}
 	

@@ -813,6 +813,10 @@ public class EditorSwatchGrid : MonoBehaviour
 			Destroy(p_node.m_solveIcon);
 			p_node.m_solveIcon = null;
 		}
+		// Awake loads the icon prefabs only in play mode, so in edit mode they are loaded here.
+		if (s_prefabWand == null) {
+			s_prefabWand = Resources.Load (s_prefabWandString) as GameObject;
+		}
 		p_node.m_solveIcon = AddNodeIcon (p_node, s_prefabWand, p_colorOverride);
 	}
 
@@ -825,6 +829,9 @@ public class EditorSwatchGrid : MonoBehaviour
 		if (p_node.m_userLockedIcon != null) {
 			Destroy(p_node.m_userLockedIcon);
 			p_node.m_userLockedIcon = null;
+		}
+		if (s_prefabUserLocked == null) {
+			s_prefabUserLocked = Resources.Load (s_prefabUserLockedString) as GameObject;
 		}
 		p_node.m_userLockedIcon = AddNodeIcon (p_node, s_prefabUserLocked, p_colorOverride);
 	}

@@ -24,6 +24,8 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
     private MeshRenderer m_renderer;
     private MeshFilter m_meshFilter;
     private GUIHit m_GUIHit;
+    // Set while Update keeps the hit off, so that the hit comes back once the cell shows or is solved.
+    private bool m_hitOff;
     private float m_hitTime;
     private Vector3 m_basePosition;
     private bool m_dragging;
@@ -39,7 +41,7 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
     Material[] m_defaultMaterials;
     static Material[] s_paletteMaterials;
     static Material[] s_boardSlotMaterials;
-    static EditorSwatchGridNode s_colorCycleCheck;
+    static HashSet<EditorSwatchGridNode> s_colorCycleCheck = new HashSet<EditorSwatchGridNode>();
 
     public float m_colorOffset;
     public Color m_color;
@@ -181,23 +183,17 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             return color;
         }
-        // Guards against mixes that lead back to themselves. Only the outermost caller claims the
-        // static marker; if the recursion reaches that node again, the node is switched to its own
-        // colour permanently and the loop ends there.
-        if (s_colorCycleCheck == this)
+        // Guards against mixes that lead back to themselves. Each node on the current chain of
+        // mixes is marked; if the recursion reaches a marked node again, that node is switched to
+        // its own colour permanently and the loop ends there.
+        if (s_colorCycleCheck.Contains(this))
         {
             m_colorOverride = true;
             return color;
         }
-        if (s_colorCycleCheck == null)
-        {
-            s_colorCycleCheck = this;
-        }
+        s_colorCycleCheck.Add(this);
         color = ColorUtils.ScaleColor(GetMixedColor(ignorePlaying), m_resultColorScale);
-        if (s_colorCycleCheck == this)
-        {
-            s_colorCycleCheck = null;
-        }
+        s_colorCycleCheck.Remove(this);
         return color;
     }
 
@@ -592,12 +588,19 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             m_renderer.enabled=false;
             m_GUIHit.enabled=false;
+            m_hitOff=true;
             return;
         }
         // Key cells accept no input until the user has solved them.
         if(m_key&&!m_userSolved)
         {
             m_GUIHit.enabled=false;
+            m_hitOff=true;
+        }
+        else if(m_hitOff)
+        {
+            m_GUIHit.enabled=true;
+            m_hitOff=false;
         }
         if(!m_renderer.enabled)
         {

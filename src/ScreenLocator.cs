@@ -17,6 +17,7 @@ public class ScreenLocator : MonoBehaviour
 	public bool m_useWorldPos;
 	
 	private Vector3 m_basePos;
+	private bool m_basePosRead;
 	
 	public static void RefreshAll()
 	{
@@ -128,6 +129,7 @@ public class ScreenLocator : MonoBehaviour
 		else if(m_pinBottom)
 		{
 			float dist =  (-m_baseSize.y/2.0f) - res.y;
+			res = new Vector3(res.x, -height/2.0f*h-dist, res.z);
 			changed = true;
 		}
 		
@@ -139,10 +141,11 @@ public class ScreenLocator : MonoBehaviour
 
 	private void OnEnable()
 	{
-		// The base position is captured on the first enable with a nonzero position. A position of
-		// exactly zero is re-read on every enable.
-		if(m_basePos == Vector3.zero)
+		// The base position is captured on the first enable, so a later enable does not take the
+		// pinned position as its base.
+		if(!m_basePosRead)
 		{
+			m_basePosRead = true;
 			if(m_useWorldPos)
 				m_basePos = transform.position;
 			else

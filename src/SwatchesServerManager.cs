@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 public class SwatchesServerManager : MonoBehaviour
 {
@@ -85,7 +86,6 @@ public class SwatchesServerManager : MonoBehaviour
 	}
 	public static void UpdateGlobals()
 	{
-		s_lastTimeSync = Time.realtimeSinceStartup;
 		string url = m_baseUrl + "queryGlobals.php";
 		OpenURL(url, UpdateGlobalsResult);
 	}
@@ -133,7 +133,7 @@ public class SwatchesServerManager : MonoBehaviour
 		Dictionary<string, string> formData = new Dictionary<string, string>();
 		System.DateTime now = System.DateTime.UtcNow;
 		string levelID = p_levelID.ToLowerInvariant();
-		string score = p_score.ToString();
+		string score = p_score.ToString(CultureInfo.InvariantCulture);
 		form.AddField("levelID", p_levelID);
 		form.AddField("score", score);
 		form.AddField("requestor", UserAgent);
@@ -276,7 +276,7 @@ public class SwatchesServerManager : MonoBehaviour
 		for(int i = 0; i < times.Length; i++)
 		{
 			time = 0;
-			if(!float.TryParse(times[i], out time))
+			if(!float.TryParse(times[i], NumberStyles.Float, CultureInfo.InvariantCulture, out time))
 				continue;
 			
 			UserData.SetWorldAverageLevelTime(p_levelIDs[i], time);
@@ -325,7 +325,7 @@ public class SwatchesServerManager : MonoBehaviour
 		 * Receives new sync-id from the server and sets it.
 		 */
 
-		if(p_www.error != null || p_www.text == null || p_www.text.Length > 32)
+		if(p_www.error != null || string.IsNullOrEmpty(p_www.text) || p_www.text.Length > 32)
 		{
 			if (SwatchesGame.CurrentState == SwatchesGame.State.ENTER_SYNC_CODE) {
 				Swatches.Menu.EnterSyncCode.ResultFailure("unable to sync with code");

@@ -1,6 +1,7 @@
 // Tests of save data, device security, the server stand-in and sync (issue 5).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -153,10 +154,26 @@ public class DataTests : IDisposable
 	{
 		Serve();
 		Start(DeviceA);
-		SolveTutorial(2f);
-		Game.Do("wait 6");
-		float sent = float.Parse(Post("requestMultipleAverageLevelTime.php", "levelIDs=simple_01"), System.Globalization.CultureInfo.InvariantCulture);
-		Assert.Equal(UserData.GetLevelBestTime("simple_01"), sent, 3);
+		// On a device whose numbers take a decimal comma the times still cross with a dot.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try
+		{
+			SolveTutorial(2f);
+			Game.Do("wait 6");
+			float sent = float.Parse(Post("requestMultipleAverageLevelTime.php", "levelIDs=simple_01"), CultureInfo.InvariantCulture);
+			Assert.Equal(UserData.GetLevelBestTime("simple_01"), sent, 3);
+			// the background sync brings the world average back
+			Game.Do("wait 90");
+			Assert.Equal(sent, UserData.GetWorldAverageLevelTime("simple_01"), 3);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
@@ -247,7 +264,7 @@ public class DataTests : IDisposable
 		Assert.StartsWith(DeviceA + "\n" + DeviceA + "\n", log);
 		Assert.Contains("SystemInfo.deviceModel\t", log);
 		Assert.Contains("[DIR] ", log);
-		string package = Regex.Match(log, "\tInternal \"([^\"]*)\"").Groups[1].Value;
+		string package = Regex.Match(log, "\nInternal \"([^\"]*)\"").Groups[1].Value;
 		using (BinaryReader reader = new BinaryReader(new MemoryStream(Lzf(Convert.FromBase64String(package)))))
 		{
 			Assert.Equal(0, reader.ReadInt32());

@@ -21,9 +21,7 @@ public static class Game
 			p_dataPath = Path.Combine(Path.GetTempPath(), "swatches-test-" + Guid.NewGuid().ToString("N"));
 		// Menus of the previous case close as the game closes them, saving in its folder, then the
 		// scene goes.
-		Delegate closeAll = typeof(SwatchesGame).GetField("TriggerCloseAll", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) as Delegate;
-		if (closeAll != null)
-			closeAll.DynamicInvoke();
+		CloseAll();
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", p_dataPath);
 		typeof(GUIHit).GetField("TriggerMissedAll", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		// What a new process starts afresh: the server manager's timers and queue, the quit flag.
@@ -38,6 +36,16 @@ public static class Game
 		Engine.Reset();
 		Program.Start();
 		return p_dataPath;
+	}
+
+	/// <summary>
+	/// Raises the game's close-all: every open menu closes.
+	/// </summary>
+	public static void CloseAll()
+	{
+		Delegate closeAll = typeof(SwatchesGame).GetField("TriggerCloseAll", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) as Delegate;
+		if (closeAll != null)
+			closeAll.DynamicInvoke();
 	}
 
 	/// <summary>

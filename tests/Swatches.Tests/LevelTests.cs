@@ -41,6 +41,11 @@ public class LevelTests
 	public void SelectedSwatchGoesOnTheTappedTile()
 	{
 		string screen = Open("easyButton", 1);
+		// A tile hidden for a while takes taps again once it shows.
+		EditorSwatchGridNode tile = EditorSwatchGrid.Instance.m_editorNodes.Single(n => n.m_x == 1 && n.m_y == 2);
+		tile.m_hidden = true;
+		Game.Do("wait 0.1");
+		tile.m_hidden = false;
 		string palette = PaletteFor(screen, "g_1_2");
 		Assert.Contains("sound: cardUp", Game.Do("tap " + palette));
 		screen = Game.Do("tap g_1_2");
@@ -405,6 +410,15 @@ public class LevelTests
 		nodes = EditorSwatchGrid.Instance.m_editorNodes;
 		Assert.Equal(saved, "[" + string.Join(",", nodes.Select(n => n.GetJSON().print())) + "]");
 		Assert.Equal(new Color(0.25f, 0, 0.75f), nodes[2].GetColor());
+
+		// Two nodes that mix from each other, asked through a third: the loop ends at the first
+		// node met again, which keeps its own colour.
+		nodes[0].m_colorOverride = false;
+		nodes[0].m_colors = new List<EditorSwatchGridNode.MixedColor> { new EditorSwatchGridNode.MixedColor { m_colorSource = nodes[2], m_ratio = 1 } };
+		nodes[3].m_colorOverride = false;
+		nodes[3].m_colors = new List<EditorSwatchGridNode.MixedColor> { new EditorSwatchGridNode.MixedColor { m_colorSource = nodes[2], m_ratio = 1 } };
+		nodes[3].GetColor();
+		Assert.True(nodes[2].m_colorOverride);
 
 		EditorSwatchGrid.FlattenColors();
 		Assert.Equal(Color.clear, nodes[2].GetColor());

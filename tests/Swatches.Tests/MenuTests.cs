@@ -93,10 +93,12 @@ public class MenuTests
 		Assert.Equal(new Color(0.4f, 0.4f, 0.4f), page[0].renderer.material.color);
 		Assert.NotEqual(new Color(0.4f, 0.4f, 0.4f), page[1].renderer.material.color);
 
-		// The last page is pulled back to hold a full 25: levels 3 to 27.
+		// The last page is pulled back to hold a full 25: levels 3 to 27, in the same five rows.
+		Vector3[] corners = { page[0].transform.position, page[24].transform.position };
 		Game.Do("tap levels.next");
 		page = LevelButtons();
 		Assert.Equal(new[] { "LevelButton_02", "LevelButton_26" }, new[] { page[0].name, page[24].name });
+		Assert.Equal(corners, new[] { page[0].transform.position, page[24].transform.position });
 		Assert.Contains("[levels.title] master levels", Game.Do("tap levels.next"));
 		Assert.Contains("[levels.title] hard levels", Game.Do("tap levels.prev"));
 		Assert.Equal("LevelButton_26", LevelButtons().Last().name);
@@ -269,6 +271,37 @@ public class MenuTests
 
 		Game.StartWith(() => { Finished(); UserData.RemoveAdsCount = GameGlobals.RemoveAdsCountMax; });
 		Assert.Contains("state: STORE", Game.Do("tap splash.playButton", "tap groups.easyButton", "tap LevelButton_00", "tap removeAds.removeButton"));
+	}
+
+	[Fact]
+	public void ScreensActivatedTwiceCloseOnce()
+	{
+		// Each screen is opened as the game opens it, then activated once more while open: one
+		// press closes it once, and a later close-all finds nothing of it left.
+		var cases = new (Action open, Action again, string press, string expected)[]
+		{
+			(() => Game.Do("tap splash.playButton", "tap groups.easyButton", "tap LevelButton_01", "tap extras.help"),
+				() => HelpOptions.Activate(true), "tap back.button", "state: LEVEL"),
+			(() => Game.Do("tap splash.playButton"), () => GroupsMenu.Activate(true), "tap groups.easyButton", "[levels.title] simple levels"),
+			(() => { UserData.RateThisAppCount = GameGlobals.RateThisAppCountMax; Game.Do("tap splash.playButton", "tap groups.easyButton", "tap LevelButton_00"); },
+				() => RateThisAppMenu.Activate(true), "tap rateThisApp.noButton", "state: LEVEL"),
+			(() => Game.Do("tap splash.playButton", "tap groups.easyButton", "tap LevelButton_01", "tap g_1_0", "tap g_1_2", "double g_1_2", "tap level.reset"),
+				() => ResetLockedNodesMenu.Activate(true), "tap resetLockedNodes.yesButton", "state: LEVEL"),
+			(() => { UserData.CompletedAGroup = true; Game.Do("tap splash.playButton"); },
+				() => NegativeInfoMenu.Activate(true), "tap back.button", "state: NEW_LEVELS"),
+			(() => { Game.Do("tap splash.playButton", "tap groups.easyButton", "tap LevelButton_01"); OverlayMenu.Activate(true); },
+				() => OverlayMenu.Activate(true), "tap overlay.shadowButton", "[level.title] simple level 2"),
+		};
+		foreach (var c in cases)
+		{
+			Game.StartWith(Finished);
+			c.open();
+			c.again();
+			string screen = Game.Do(c.press);
+			Assert.Contains(c.expected, screen);
+			Assert.DoesNotContain("[overlay.", screen);
+			Game.CloseAll();
+		}
 	}
 
 	// A hit box at a world point, logging its events.

@@ -61,10 +61,11 @@ namespace Swatches.Menu
 			if ( s_instance == null )
 				return;
 			
-			// Resets only when an instance exists; the typed code, the cached text and all
-			// TriggerBackEvent subscribers are dropped.
+			// Resets only when an instance exists; the typed code, the cached text, the key
+			// handlers and all TriggerBackEvent subscribers are dropped.
 			s_syncCode = string.Empty;
 			s_codeText = null;
+			createdDelegates = null;
 
 			TriggerBackEvent = null;
 

@@ -109,6 +109,8 @@ namespace Swatches.Menu
 			if( !IsActive )
 				return;
 			GUIHit retryButton = ObjectRegister.Get<GUIHit>( "sync.retry" );
+			// A retry shown by an earlier failure goes once the code is here.
+			retryButton.gameObject.SetActiveRecursively( false );
 			// The code needs at least three characters; a space follows the third, e.g. "123abc"
 			// becomes "123 abc".
 			s_syncCode = code.Insert( 3, " " );

@@ -366,9 +366,9 @@ namespace Swatches.Menu
 			
 			for (int i = fillStart; i < fillEnd; i++) 
 			{
-            	// The column comes from the absolute index. A start of 2 puts the first row in
-            	// columns 2 to 4 and wraps at index 5.
-            	float w = Mathf.Round ((float)i % s_width);
+            	// The column counts from the page's first level, so a start of 2 still fills
+            	// five rows of five.
+            	float w = Mathf.Round ((float)(i - fillStart) % s_width);
 		
 				if (i > fillStart && w == 0) 
 					heightStep++;

@@ -38,6 +38,7 @@ namespace Swatches.Menu
 				
 				CoroutineManager.StartCoroutine( RegisterButtons() );
 				
+				SwatchesGame.TriggerCloseAll -= Deactivate;
 				SwatchesGame.TriggerCloseAll += Deactivate;
 			}
 			else 
@@ -366,6 +367,15 @@ namespace Swatches.Menu
 #endregion
 		}
 		
+		// One handler per group, made once, so that UnregisterGroupButtons removes the same one.
+		private static Dictionary<int, GUIHit.TriggerEventHandler> s_groupTriggers = new Dictionary<int, GUIHit.TriggerEventHandler>();
+		private static GUIHit.TriggerEventHandler GroupTrigger(int p_groupIndex)
+		{
+			if (!s_groupTriggers.ContainsKey(p_groupIndex))
+				s_groupTriggers[p_groupIndex] = () => TriggerLevels(p_groupIndex);
+			return s_groupTriggers[p_groupIndex];
+		}
+		
 		/// <summary>
 		/// A negative secondaryIndex means the group has no split halves. Handlers are attached
 		/// even to buttons that Fill hid.
@@ -373,26 +383,26 @@ namespace Swatches.Menu
 		private static void RegisterGroupButtons(string groupName, int primaryIndex, int secondaryIndex)
 		{
 			GUIHit primaryButton = ObjectRegister.Get<GameObject>("groups." + groupName + "Button").GetComponent<GUIHit>();
-			primaryButton.Trigger += () => TriggerLevels(primaryIndex);
+			primaryButton.Trigger += GroupTrigger(primaryIndex);
 			if (secondaryIndex >= 0)
 			{
 				GUIHit primarySplitButton = ObjectRegister.Get<GameObject>("groups." + groupName + "ButtonSplit1").GetComponent<GUIHit>();
 				GUIHit secondarySplitButton = ObjectRegister.Get<GameObject>("groups." + groupName + "ButtonSplit2").GetComponent<GUIHit>();
-				primarySplitButton.Trigger += () => TriggerLevels(primaryIndex);
-				secondarySplitButton.Trigger += () => TriggerLevels(secondaryIndex);
+				primarySplitButton.Trigger += GroupTrigger(primaryIndex);
+				secondarySplitButton.Trigger += GroupTrigger(secondaryIndex);
 			}
 		}
 		
 		private static void UnregisterGroupButtons(string groupName, int primaryIndex, int secondaryIndex)
 		{
 			GUIHit primaryButton = ObjectRegister.Get<GameObject>("groups." + groupName + "Button").GetComponent<GUIHit>();
-			primaryButton.Trigger -= () => TriggerLevels(primaryIndex);
+			primaryButton.Trigger -= GroupTrigger(primaryIndex);
 			if (secondaryIndex >= 0)
 			{
 				GUIHit primarySplitButton = ObjectRegister.Get<GameObject>("groups." + groupName + "ButtonSplit1").GetComponent<GUIHit>();
 				GUIHit secondarySplitButton = ObjectRegister.Get<GameObject>("groups." + groupName + "ButtonSplit2").GetComponent<GUIHit>();
-				primarySplitButton.Trigger -= () => TriggerLevels(primaryIndex);
-				secondarySplitButton.Trigger -= () => TriggerLevels(secondaryIndex);
+				primarySplitButton.Trigger -= GroupTrigger(primaryIndex);
+				secondarySplitButton.Trigger -= GroupTrigger(secondaryIndex);
 			}
 		}
 		
@@ -415,6 +425,8 @@ namespace Swatches.Menu
 		private static System.Collections.IEnumerator RegisterButtons()
 		{
 			yield return new WaitForEndOfFrame();
+			// Handlers are removed before they are added, so a second activation hooks each once.
+			UnregisterButtons();
 			
 			GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");
 			backButton.Trigger += TriggerBack;
@@ -435,11 +447,14 @@ namespace Swatches.Menu
 			optionsButton.Trigger += TriggerOptions;
 			
 			GUIHit storeButton = ObjectRegister.Get<GameObject>("groups.storeButton").GetComponent<GUIHit>();
-			storeButton.Trigger += () => TriggerStore();
+			storeButton.Trigger += TriggerStore;
 		}
 		
 		private static void UnregisterButtons()
 		{
+			GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");
+			backButton.Trigger -= TriggerBack;
+			
 			#region First Column
 			UnregisterGroupButtons("easy", 0, 4);
 			UnregisterGroupButtons("med", 1, 5);
@@ -455,7 +470,7 @@ namespace Swatches.Menu
 			optionsButton.Trigger -= TriggerOptions;
 			
 			GUIHit storeButton = ObjectRegister.Get<GameObject>("groups.storeButton").GetComponent<GUIHit>();
-			storeButton.Trigger -= () => TriggerStore();
+			storeButton.Trigger -= TriggerStore;
 		}
 	}
 }

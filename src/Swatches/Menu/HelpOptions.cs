@@ -39,6 +39,7 @@ namespace Swatches.Menu
 
 				SwatchesGame.CurrentState = SwatchesGame.State.HELP_OPTIONS;
 				CoroutineManager.StartCoroutine(RegisterButtons());
+				SwatchesGame.TriggerCloseAll -= Deactivate;
 				SwatchesGame.TriggerCloseAll += Deactivate;
 			}
 			else
@@ -103,7 +104,9 @@ namespace Swatches.Menu
 		private static IEnumerator RegisterButtons()
 		{
 			// Button lookups wait until the end of the frame in which the prefab was instantiated.
+			// Handlers are removed before they are added, so a second activation hooks each once.
 			yield return new WaitForEndOfFrame();
+			UnregisterButtons();
 
 			GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");
 			backButton.Trigger += LevelMenu.CloseHelpOptions;

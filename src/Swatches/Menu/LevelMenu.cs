@@ -124,6 +124,8 @@ namespace Swatches.Menu
 
                 EditorSwatchGrid.AddSolveIcons();
 
+                // Removed first, as a failed restore has already run Activate(true) inside this one.
+                SwatchesGame.TriggerCloseAll -= Deactivate;
                 SwatchesGame.TriggerCloseAll += Deactivate;
             }
             else
@@ -1251,13 +1253,16 @@ namespace Swatches.Menu
 
         /// <summary>
         /// The third field is hundredths of a second. For example, 125.456 gives 2 minutes, 5
-        /// seconds and round(45.6) = 46, shown as "02:05:46".
+        /// seconds and round(45.6) = 46, shown as "02:05:46". With hundredths the time is rounded
+        /// to them first, so 4.996 shows as "00:05:00".
         /// </summary>
         public static string FormatTime(float p_time, bool p_ms, bool p_abs)
         {
             float offsetTime = p_time;
             if (p_abs)
                 offsetTime = Mathf.Abs(offsetTime);
+            if (p_ms)
+                offsetTime = Mathf.Round(offsetTime * 100.0f) / 100.0f;
 
             int offsetMin = Mathf.FloorToInt(offsetTime / 60.0f);
             int offsetSec = Mathf.FloorToInt(offsetTime - (offsetMin * 60.0f));

@@ -39,7 +39,9 @@ public static class NegativeInfoMenu
 			SwatchesGame.CurrentState = SwatchesGame.State.NEGATIVE_INFO;
             CoroutineManager.StartCoroutine(RegisterButtons());
 
-			// Lets a global close-all request shut this screen through Deactivate.
+			// Lets a global close-all request shut this screen through Deactivate, once however
+			// often it is activated.
+			SwatchesGame.TriggerCloseAll -= new SwatchesGame.TriggerEventHandler(Deactivate);
 			SwatchesGame.TriggerCloseAll += new SwatchesGame.TriggerEventHandler(Deactivate);
 		}
         else {
@@ -124,8 +126,9 @@ public static class NegativeInfoMenu
 	// RegisterButtons
 	//========================================================
     private static IEnumerator RegisterButtons() {
-        // wait for end of frame
+        // wait for end of frame; a handler left by an earlier activation is removed first
         yield return new WaitForEndOfFrame();
+		UnregisterButtons();
 		
 		// back button
 		GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");

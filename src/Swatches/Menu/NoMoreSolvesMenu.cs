@@ -119,16 +119,21 @@ public static class NoMoreSolvesMenu
         System.DateTime t = System.DateTime.Now;
 
         // Counts down to the next local midnight. Example at 10:15:20: 14, 45 and 40 become "13
-        // hours 44 mins and 40 secs" after the borrows.
+        // hours 44 mins and 40 secs" after the borrows; a full 60 rolls over to 0 and borrows
+        // nothing.
         int hours = 24 - t.Hour;
         int mins = 60 - t.Minute;
         int secs = 60 - t.Second;
-        if(secs > 0) {
+        if(secs < 60) {
             mins--;
+        } else {
+            secs = 0;
         }
 
-        if(mins >= 0) {
+        if(mins < 60) {
             hours--;
+        } else {
+            mins = 0;
         }
 
         string time = string.Format("{0} hours {1} mins and {2} secs", hours, mins, secs);

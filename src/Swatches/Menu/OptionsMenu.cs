@@ -556,6 +556,10 @@ public static class OptionsMenu
         // sync
         GUIHit syncButton = ObjectRegister.Get<GUIHit>("options.syncButton");
         syncButton.Trigger -= new GUIHit.TriggerEventHandler(TriggerSync);
+
+        // sync code
+        GUIHit syncCodeButton = ObjectRegister.Get<GUIHit>("options.syncCodeButton");
+        syncCodeButton.Trigger -= new GUIHit.TriggerEventHandler(TriggerSyncCode);
 		
         // debug
         GUIHit debugButton = ObjectRegister.Get<GUIHit>("options.debugButton");

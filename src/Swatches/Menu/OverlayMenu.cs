@@ -40,7 +40,9 @@ public static class OverlayMenu
 			SwatchesGame.CurrentState = SwatchesGame.State.OVERLAY;
             CoroutineManager.StartCoroutine(RegisterButtons());
 
-			// Lets a global close-all request remove the overlay through Deactivate.
+			// Lets a global close-all request remove the overlay through Deactivate, once however
+			// often it is activated.
+			SwatchesGame.TriggerCloseAll -= new SwatchesGame.TriggerEventHandler(Deactivate);
 			SwatchesGame.TriggerCloseAll += new SwatchesGame.TriggerEventHandler(Deactivate);
 		}
         else 
@@ -122,8 +124,9 @@ public static class OverlayMenu
 	//========================================================
     private static IEnumerator RegisterButtons() 
     {
-        // wait for end of frame
+        // wait for end of frame; handlers left by an earlier activation are removed first
         yield return new WaitForEndOfFrame();
+		UnregisterButtons();
 		
 		// back button
 		GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");

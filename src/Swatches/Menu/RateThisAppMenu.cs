@@ -41,6 +41,7 @@ namespace Swatches.Menu
 				InstacePrefab();
 				SwatchesGame.CurrentState = SwatchesGame.State.RATE_THIS_APP;
 	            CoroutineManager.StartCoroutine(RegisterButtons());
+				SwatchesGame.TriggerCloseAll -= Deactivate;
 				SwatchesGame.TriggerCloseAll += Deactivate;
             }
 			else {
@@ -125,7 +126,9 @@ namespace Swatches.Menu
 		private static IEnumerator RegisterButtons(){
 			
 			// Button lookups wait until the end of the frame in which the prefab was instantiated.
+			// Handlers are removed before they are added, so a second activation hooks each once.
 			yield return new WaitForEndOfFrame();
+			UnregisterButtons();
 			
 			GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");
 			backButton.Trigger += TriggerBack;

@@ -41,7 +41,7 @@ namespace Swatches.Menu
 				// activation.
 				SwatchesGame.Updating += new SwatchesGame.UpdatingEventHandler(Update);
 				InstacePrefab();
-				SwatchesGame.CurrentState = SwatchesGame.State.RATE_THIS_APP;
+				SwatchesGame.CurrentState = SwatchesGame.State.REMOVE_ADS;
 	            CoroutineManager.StartCoroutine(RegisterButtons());
 				SwatchesGame.TriggerCloseAll += Deactivate;
             }

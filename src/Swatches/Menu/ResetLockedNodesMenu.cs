@@ -40,6 +40,7 @@ namespace Swatches.Menu
 				InstacePrefab();
 				SwatchesGame.CurrentState = SwatchesGame.State.RESET_LOCKED_NODES;
 	            CoroutineManager.StartCoroutine(RegisterButtons());
+				SwatchesGame.TriggerCloseAll -= Deactivate;
 				SwatchesGame.TriggerCloseAll += Deactivate;
             }
 			else {
@@ -109,7 +110,9 @@ namespace Swatches.Menu
 		private static IEnumerator RegisterButtons(){
 			
 			// Button lookups wait until the end of the frame in which the prefab was instantiated.
+			// Handlers are removed before they are added, so a second activation hooks each once.
 			yield return new WaitForEndOfFrame();
+			UnregisterButtons();
 			
 			GUIHit yesButton = ObjectRegister.Get<GUIHit>("resetLockedNodes.yesButton");
 			yesButton.Trigger += TriggerYes;

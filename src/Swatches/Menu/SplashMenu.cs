@@ -13,6 +13,9 @@ namespace Swatches.Menu
 		private static GameObject s_prefab;
 		private static GameObject s_instance;
 		private static string s_prefabString = "GUI/SplashAndroid";
+		// Made once, so that UnregisterButtons removes the same handlers that RegisterButtons adds.
+		private static GUIHit.TriggerEventHandler s_playDelegate = () => {TriggerPlay(false);};
+		private static GUIHit.TriggerEventHandler s_playNegativeDelegate = () => {TriggerPlay(true);};
 		
 		/// <summary>
 		/// Deactivate this instance.
@@ -199,10 +202,10 @@ namespace Swatches.Menu
 			GUIHit playButton = ObjectRegister.Get<GUIHit>("splash.playButton");
 			// Optional buttons are hooked only when found. The quit button has no such check, so
 			// it must exist in the prefab.
-			if (playButton != null) { playButton.Trigger += () => {TriggerPlay(false);}; }
+			if (playButton != null) { playButton.Trigger += s_playDelegate; }
 			
 			GUIHit playNegativeButton = ObjectRegister.Get<GUIHit>("splash.playNegativeButton");
-			if (playNegativeButton != null) { playNegativeButton.Trigger += () => {TriggerPlay(true);}; }
+			if (playNegativeButton != null) { playNegativeButton.Trigger += s_playNegativeDelegate; }
 			
 			GUIHit storeButton = ObjectRegister.Get<GUIHit>("splash.storeButton");
 			if (storeButton != null) { storeButton.Trigger += TriggerStore; }
@@ -221,10 +224,10 @@ namespace Swatches.Menu
 		private static void UnregisterButtons(){
 			
 			GUIHit playButton = ObjectRegister.Get<GUIHit>("splash.playButton");
-			if (playButton != null) { playButton.Trigger -= () => {TriggerPlay(false);}; }
+			if (playButton != null) { playButton.Trigger -= s_playDelegate; }
 			
 			GUIHit playNegativeButton = ObjectRegister.Get<GUIHit>("splash.playNegativeButton");
-			if (playNegativeButton != null) { playNegativeButton.Trigger -= () => {TriggerPlay(true);}; }
+			if (playNegativeButton != null) { playNegativeButton.Trigger -= s_playNegativeDelegate; }
 			
 			GUIHit storeButton = ObjectRegister.Get<GUIHit>("splash.storeButton");
 			if (storeButton != null) { storeButton.Trigger -= TriggerStore; }

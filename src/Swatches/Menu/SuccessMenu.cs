@@ -219,6 +219,8 @@ namespace Swatches.Menu
 		private static IEnumerator RegisterButtons()
 		{
 			yield return new WaitForEndOfFrame();
+			// A screen closed in the frame it opened hooks nothing.
+			if(s_instance == null) yield break;
 			GUIHit backButton = ObjectRegister.Get<GUIHit>("back.button");
 			// Back and next are used without null checks, so the prefab must register them. Reset,
 			// previous and podium are optional.

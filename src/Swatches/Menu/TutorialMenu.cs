@@ -179,6 +179,8 @@ namespace Swatches.Menu
 		
 		private static void UnregisterButtons()
 		{
+			// The final panel's missed-tap handler goes with the tutorial.
+			GUIHit.TriggerMissedAll -= EditorSwatchGrid.ClearSelection;
 		}
 	}
 }
