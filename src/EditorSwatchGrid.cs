@@ -438,7 +438,7 @@ public class EditorSwatchGrid : MonoBehaviour
 		JSONObject nodesList = json ["nodes"];
 		List<JSONObject> mixedColorsJsonObjects = new List<JSONObject>();
 		for (int i = 0; i < nodesList.list.Count; i++) {
-			JSONObject jsonNode = (JSONObject)nodesList.list[i];
+			JSONObject jsonNode = nodesList.list[i];
 
 			int nodeX = (int)jsonNode["x"].n;
 			int nodeY = (int)jsonNode["y"].n;
@@ -460,11 +460,11 @@ public class EditorSwatchGrid : MonoBehaviour
 			}
 
 			if (jsonNode.HasField("bp")) {
-				levelNode.m_blendPower = (float)jsonNode["bp"].n;
+				levelNode.m_blendPower = jsonNode["bp"].n;
 			}
 
 			if (jsonNode.HasField("ibp")) {
-				levelNode.m_invertBlendPower = (float)jsonNode["ibp"].n;
+				levelNode.m_invertBlendPower = jsonNode["ibp"].n;
 			}
 
 			if (jsonNode.HasField("p")) {
@@ -483,7 +483,7 @@ public class EditorSwatchGrid : MonoBehaviour
 			levelNode.m_color = Color.clear;
 			levelNode.m_colorBlindColors = new List<Color>();
 			if (jsonNode.HasField("cbc")) {
-				levelNode.m_colorBlindColors = ColorUtils.ToColorList (jsonNode["cbc"]) as List<Color>;
+				levelNode.m_colorBlindColors = ColorUtils.ToColorList (jsonNode["cbc"]);
 				if (!GameGlobals.NegativeMode && levelNode.m_color == Color.clear) {
 					levelNode.m_color = levelNode.m_colorBlindColors[0];
 				}
@@ -491,7 +491,7 @@ public class EditorSwatchGrid : MonoBehaviour
 			
 			levelNode.m_colorBlindColorsInverted = new List<Color>();
 			if (jsonNode.HasField("cbci")) {
-				levelNode.m_colorBlindColorsInverted = ColorUtils.ToColorList (jsonNode["cbci"]) as List<Color>;
+				levelNode.m_colorBlindColorsInverted = ColorUtils.ToColorList (jsonNode["cbci"]);
 				if (GameGlobals.NegativeMode && levelNode.m_color == Color.clear) {
 					levelNode.m_color = levelNode.m_colorBlindColorsInverted[0];
 				}
@@ -520,7 +520,7 @@ public class EditorSwatchGrid : MonoBehaviour
 			node.m_colors = new List<EditorSwatchGridNode.MixedColor>();
 
 			for (int j = 0; j < mixedColorsJsonObjects[i].list.Count; j++) {
-				JSONObject sourceData = (JSONObject)(mixedColorsJsonObjects[i].list[j]);
+				JSONObject sourceData = mixedColorsJsonObjects[i].list[j];
 				int sourceNodeIndex = -1;
 				EditorSwatchGridNode.MixedColor mixedColor = new EditorSwatchGridNode.MixedColor();
 
@@ -533,7 +533,7 @@ public class EditorSwatchGrid : MonoBehaviour
 				if (sourceNodeIndex >= 0 &&
 				    sourceNodeIndex < existingInstance.m_editorNodes.Count) {
 					mixedColor.m_colorSource = existingInstance.m_editorNodes[sourceNodeIndex];
-					mixedColor.m_ratio = (float)sourceData["r"].n;
+					mixedColor.m_ratio = sourceData["r"].n;
 					node.m_colors.Add(mixedColor);
 				}
 			}
@@ -601,9 +601,7 @@ public class EditorSwatchGrid : MonoBehaviour
 	{
 		float stepSize = GetGridStepSize ();
 		Vector3 startPos = GetGridOffset ();
-		Vector3 thePos = startPos + new Vector3 (p_x * stepSize, p_y * stepSize, 0);
-
-		return thePos;
+		return startPos + new Vector3 (p_x * stepSize, p_y * stepSize, 0);
 	}
 
 	public Vector3 GetGridMin ()
@@ -1248,8 +1246,8 @@ public class EditorSwatchGrid : MonoBehaviour
 				ClearSelection ();
 			} else {
 				// Two empty tiles are never swapped.
-				bool isPalette = !p_node.m_isSet && !Instance.m_selectedNode.m_isSet;
-				if (isPalette) {
+				bool bothEmpty = !p_node.m_isSet && !Instance.m_selectedNode.m_isSet;
+				if (bothEmpty) {
 					Instance.m_selectedNode = null;
 					SelectActivated(p_node);
 				} else {

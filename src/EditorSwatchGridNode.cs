@@ -56,7 +56,7 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             // Transparent black when there are no goal colours for the active colour-blind index.
             return (m_goalColors == null || m_goalColors.Count <= EditorSwatchGrid.s_colorBlindIndex)
-                ? new Color(0, 0, 0, 0)
+                ? Color.clear
                 : m_goalColors[EditorSwatchGrid.s_colorBlindIndex];
         }
     }
@@ -132,11 +132,11 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         }
         // Palette and visible nodes sort before hidden board nodes. Within each group, y sorts
         // descending and x ascending, which is the reverse of CompareTo.
-        bool p_A=objA.m_palette||!objA.m_hidden;
-        bool p_B=objB.m_palette||!objB.m_hidden;
-        if (p_A != p_B)
+        bool sortsFirstA=objA.m_palette||!objA.m_hidden;
+        bool sortsFirstB=objB.m_palette||!objB.m_hidden;
+        if (sortsFirstA != sortsFirstB)
         {
-            return p_A ? -1 : 1;
+            return sortsFirstA ? -1 : 1;
         }
         if (objA.m_y > objB.m_y)
         {
@@ -371,9 +371,9 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             return;
         }
-        Color c=p_nodeA.m_color;
-        List<MixedColor> c2=p_nodeA.m_colors;
-        bool c3=p_nodeA.m_colorOverride;
+        Color colorA=p_nodeA.m_color;
+        List<MixedColor> colorsA=p_nodeA.m_colors;
+        bool colorOverrideA=p_nodeA.m_colorOverride;
         p_nodeA.m_color=p_nodeB.m_color;
         if(p_nodeB.m_colors!=null)
         {
@@ -383,17 +383,17 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
             p_nodeA.m_colors=null;
         }
         p_nodeA.m_colorOverride=p_nodeB.m_colorOverride;
-        p_nodeB.m_color=c;
-        if(c2!=null)
+        p_nodeB.m_color=colorA;
+        if(colorsA!=null)
         {
-            p_nodeB.m_colors=new List<MixedColor>(c2);
+            p_nodeB.m_colors=new List<MixedColor>(colorsA);
         }else
         {
             p_nodeB.m_colors=null;
         }
-        p_nodeB.m_colorOverride=c3;
-        List<Color> c5, c6;
-        c5 = p_nodeA.m_colorBlindColors;
+        p_nodeB.m_colorOverride=colorOverrideA;
+        List<Color> colorBlindColorsA, colorBlindColorsInvertedA;
+        colorBlindColorsA = p_nodeA.m_colorBlindColors;
         if (p_nodeB.m_colorBlindColors != null)
         {
             p_nodeA.m_colorBlindColors = new List<Color>(p_nodeB.m_colorBlindColors);
@@ -402,15 +402,15 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             p_nodeA.m_colorBlindColors = null;
         }
-        if (c5 != null)
+        if (colorBlindColorsA != null)
         {
-            p_nodeB.m_colorBlindColors = new List<Color>(c5);
+            p_nodeB.m_colorBlindColors = new List<Color>(colorBlindColorsA);
         }
         else
         {
             p_nodeB.m_colorBlindColors = null;
         }
-        c6 = p_nodeA.m_colorBlindColorsInverted;
+        colorBlindColorsInvertedA = p_nodeA.m_colorBlindColorsInverted;
         if (p_nodeB.m_colorBlindColorsInverted != null)
         {
             p_nodeA.m_colorBlindColorsInverted = new List<Color>(p_nodeB.m_colorBlindColorsInverted);
@@ -419,9 +419,9 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             p_nodeA.m_colorBlindColorsInverted = null;
         }
-        if (c6 != null)
+        if (colorBlindColorsInvertedA != null)
         {
-            p_nodeB.m_colorBlindColorsInverted = new List<Color>(c6);
+            p_nodeB.m_colorBlindColorsInverted = new List<Color>(colorBlindColorsInvertedA);
         }
         else
         {
@@ -439,12 +439,12 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             return;
         }
-        Color c=p_nodeA.m_color;
-        bool k=p_nodeA.m_key;
-        bool h=p_nodeA.m_hidden;
-        List<MixedColor> c2=p_nodeA.m_colors;
-        bool c3=p_nodeA.m_colorOverride;
-        bool c4=p_nodeA.m_isSet;
+        Color colorA=p_nodeA.m_color;
+        bool keyA=p_nodeA.m_key;
+        bool hiddenA=p_nodeA.m_hidden;
+        List<MixedColor> colorsA=p_nodeA.m_colors;
+        bool colorOverrideA=p_nodeA.m_colorOverride;
+        bool isSetA=p_nodeA.m_isSet;
         p_nodeA.m_color=p_nodeB.m_color;
         p_nodeA.m_key = p_nodeB.m_key;
         p_nodeA.m_hidden = p_nodeB.m_hidden;
@@ -457,20 +457,20 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         }
         p_nodeA.m_colorOverride=p_nodeB.m_colorOverride;
         p_nodeA.m_isSet=p_nodeB.m_isSet;
-        p_nodeB.m_color=c;
-        p_nodeB.m_key = k;
-        p_nodeB.m_hidden = h;
-        if(c2!=null)
+        p_nodeB.m_color=colorA;
+        p_nodeB.m_key = keyA;
+        p_nodeB.m_hidden = hiddenA;
+        if(colorsA!=null)
         {
-            p_nodeB.m_colors=new List<MixedColor>(c2);
+            p_nodeB.m_colors=new List<MixedColor>(colorsA);
         }else
         {
             p_nodeB.m_colors=null;
         }
-        p_nodeB.m_colorOverride=c3;
-        p_nodeB.m_isSet=c4;
-        List<Color> c5,c6;
-        c5=p_nodeA.m_colorBlindColors;
+        p_nodeB.m_colorOverride=colorOverrideA;
+        p_nodeB.m_isSet=isSetA;
+        List<Color> colorBlindColorsA,colorBlindColorsInvertedA;
+        colorBlindColorsA=p_nodeA.m_colorBlindColors;
         if(p_nodeB.m_colorBlindColors!=null)
         {
             p_nodeA.m_colorBlindColors=new List<Color>(p_nodeB.m_colorBlindColors);
@@ -478,14 +478,14 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             p_nodeA.m_colorBlindColors=null;
         }
-        if(c5!=null)
+        if(colorBlindColorsA!=null)
         {
-            p_nodeB.m_colorBlindColors=new List<Color>(c5);
+            p_nodeB.m_colorBlindColors=new List<Color>(colorBlindColorsA);
         }else
         {
             p_nodeB.m_colorBlindColors=null;
         }
-        c6=p_nodeA.m_colorBlindColorsInverted;
+        colorBlindColorsInvertedA=p_nodeA.m_colorBlindColorsInverted;
         if (p_nodeB.m_colorBlindColorsInverted != null)
         {
             p_nodeA.m_colorBlindColorsInverted = new List<Color>(p_nodeB.m_colorBlindColorsInverted);
@@ -494,9 +494,9 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         {
             p_nodeA.m_colorBlindColorsInverted = null;
         }
-        if (c6 != null)
+        if (colorBlindColorsInvertedA != null)
         {
-            p_nodeB.m_colorBlindColorsInverted = new List<Color>(c6);
+            p_nodeB.m_colorBlindColorsInverted = new List<Color>(colorBlindColorsInvertedA);
         }
         else
         {
@@ -611,7 +611,6 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
         if (Application.isPlaying)
         {
             Color mixedColor = GetColor();
-            Color color = mixedColor;
             Color paletteOuterColor = s_paletteOuterColor;
             Color paletteInnerColor = s_paletteInnerColor*EditorSwatchGrid.s_paletteScale;
             Material[] mats=m_defaultMaterials;
@@ -678,10 +677,10 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
             // A drag counts after 300 units of movement, or after 40 units once the press is older
             // than 0.15 s. For example, 50 units at 0.1 s is not yet a drag, while 50 units at 0.2
             // s is.
-            bool dragAmount = (dragLength > 300f) || ((Time.realtimeSinceStartup - m_GUIHit.m_downStartTime) > 0.15f &&
+            bool isDrag = (dragLength > 300f) || ((Time.realtimeSinceStartup - m_GUIHit.m_downStartTime) > 0.15f &&
                     dragLength > 40f);
             // Keys, locked cells and unset cells cannot be dragged.
-            if (!m_key && !m_userLocked&&m_isSet && dragAmount)
+            if (!m_key && !m_userLocked&&m_isSet && isDrag)
             {
                 EditorSwatchGrid.DragNode(this, m_basePosition+m_GUIHit.m_dragOffset);
                 if (!m_dragging)
@@ -694,7 +693,7 @@ public class EditorSwatchGridNode : MonoBehaviour, IComparable<EditorSwatchGridN
             }
             // When the drag ends, the node snaps back to its base before the grid resolves the
             // drop.
-            if (m_dragging && !dragAmount)
+            if (m_dragging && !isDrag)
             {
                 m_masterGameObject.transform.localPosition = m_basePosition;
                 m_GUIHit.m_ignoreTrigger = false;
