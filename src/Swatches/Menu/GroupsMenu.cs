@@ -146,18 +146,18 @@ namespace Swatches.Menu
 				}
 			}
 			
-			GUIHit easyGreen = ObjectRegister.Get<GameObject>("groups."+ prefix +"Button").GetComponent<GUIHit>();
+			GUIHit primaryButton = ObjectRegister.Get<GameObject>("groups."+ prefix +"Button").GetComponent<GUIHit>();
 			
-			GameObject easyGreenButtonSplit1 = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit1");
-			GameObject easyGreenButtonSplit2 = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit2");
+			GameObject primarySplitObject = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit1");
+			GameObject secondarySplitObject = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit2");
 			
-			GUIHit easyGreenSplit1 = null;
-			GUIHit easyGreenSplit2 = null;
-			if (easyGreenButtonSplit1 != null)
-			   easyGreenSplit1 = easyGreenButtonSplit1.GetComponent<GUIHit>();
+			GUIHit primarySplitButton = null;
+			GUIHit secondarySplitButton = null;
+			if (primarySplitObject != null)
+			   primarySplitButton = primarySplitObject.GetComponent<GUIHit>();
 
-			if (easyGreenButtonSplit2 != null)
-			   easyGreenSplit2 = easyGreenButtonSplit2.GetComponent<GUIHit>();
+			if (secondarySplitObject != null)
+			   secondarySplitButton = secondarySplitObject.GetComponent<GUIHit>();
 			
 			// These checks only log; the lookup below runs regardless.
 			if (GameGlobals.LevelGroups == null)
@@ -190,13 +190,13 @@ namespace Swatches.Menu
 				int secondaryCount = secondaryLevels.Count;
 				
 				// Split mode hides the whole button so that only the two halves show.
-				easyGreen.gameObject.SetActiveRecursively(false);
+				primaryButton.gameObject.SetActiveRecursively(false);
 				
-				GameObject easyBar = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit1CompleteBar");
-				GameObject easyBar2 = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit2CompleteBar");
+				GameObject primaryBar = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit1CompleteBar");
+				GameObject secondaryBar = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonSplit2CompleteBar");
 				
-				float easyPercent = 1;
-				float easy2Percent = 1;
+				float primaryPercent = 1;
+				float secondaryPercent = 1;
 				
 				int curLevelCount = 0;
 				for (int i = 0; i < primaryCount; i++)
@@ -217,24 +217,24 @@ namespace Swatches.Menu
 				
 				// Share of levels with a best time above 0. Example: 12 of 20 gives 0.6 and a bar
 				// height of 1.25 × 0.6 = 0.75. A full bar is 1.25 tall.
-				easyPercent = (float)curLevelCount / primaryCount;
-				easy2Percent = (float)curLevelCount2 / secondaryCount;
+				primaryPercent = (float)curLevelCount / primaryCount;
+				secondaryPercent = (float)curLevelCount2 / secondaryCount;
 				
-				Vector3 barSize = easyBar.transform.localScale;
-				Vector3 barSize2 = easyBar2.transform.localScale;
+				Vector3 barSize = primaryBar.transform.localScale;
+				Vector3 barSize2 = secondaryBar.transform.localScale;
 				
-				barSize.y = 1.25f * easyPercent;
-				barSize2.y = 1.25f * easy2Percent;
+				barSize.y = 1.25f * primaryPercent;
+				barSize2.y = 1.25f * secondaryPercent;
 				
-				easyBar.transform.localScale = barSize;
-				easyBar2.transform.localScale = barSize2;
+				primaryBar.transform.localScale = barSize;
+				secondaryBar.transform.localScale = barSize2;
 				
-				Color easyColor = hues[hueIndex1];
-				Color easyColor2 = hues[hueIndex2];
+				Color primaryColor = hues[hueIndex1];
+				Color secondaryColor = hues[hueIndex2];
 				
 				// A completed group tints its button and hides its bar. Otherwise only the bar
 				// gets the group colour. CompletedAGroup is only ever set to true here.
-				if (easyPercent >= 1)
+				if (primaryPercent >= 1)
 				{
 					if (!UserData.CompletedAGroup)
 					{
@@ -243,50 +243,50 @@ namespace Swatches.Menu
 					
 					// renderer.materials returns per-renderer copies, so tinting leaves the shared
 					// material assets unchanged.
-					Material[] materials = easyGreenSplit1.renderer.materials;
+					Material[] materials = primarySplitButton.renderer.materials;
 					AssetCleaner.LinkAssets(s_instance, materials);
-					SetMaterialsColors(materials, easyColor);
+					SetMaterialsColors(materials, primaryColor);
 					
-					easyBar.SetActiveRecursively(false);
+					primaryBar.SetActiveRecursively(false);
 				}
 				else
 				{
-					Material[] materials = easyBar.renderer.materials;
+					Material[] materials = primaryBar.renderer.materials;
 					AssetCleaner.LinkAssets(s_instance, materials);
-					SetMaterialsColors(materials, easyColor);
+					SetMaterialsColors(materials, primaryColor);
 				}
 				
-				if (easy2Percent >= 1)
+				if (secondaryPercent >= 1)
 				{
 					if (!UserData.CompletedAGroup)
 					{
 						UserData.CompletedAGroup = true;
 					}
 					
-					Material[] materials = easyGreenSplit2.renderer.materials;
+					Material[] materials = secondarySplitButton.renderer.materials;
 					AssetCleaner.LinkAssets(s_instance, materials);
-					SetMaterialsColors(materials, easyColor2);
+					SetMaterialsColors(materials, secondaryColor);
 					
-					easyBar2.SetActiveRecursively(false);
+					secondaryBar.SetActiveRecursively(false);
 				}
 				else
 				{
-					Material[] materials = easyBar2.renderer.materials;
+					Material[] materials = secondaryBar.renderer.materials;
 					AssetCleaner.LinkAssets(s_instance, materials);
-					SetMaterialsColors(materials, easyColor2);
+					SetMaterialsColors(materials, secondaryColor);
 				}
 			}
 			else
 			{
-				if (easyGreenSplit1 != null)
-				   easyGreenSplit1.gameObject.SetActiveRecursively(false);
+				if (primarySplitButton != null)
+				   primarySplitButton.gameObject.SetActiveRecursively(false);
 
-				if (easyGreenSplit2 != null)
-				   easyGreenSplit2.gameObject.SetActiveRecursively(false);
+				if (secondarySplitButton != null)
+				   secondarySplitButton.gameObject.SetActiveRecursively(false);
 				
-				GameObject easyBar = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonCompleteBar");
+				GameObject primaryBar = ObjectRegister.Get<GameObject>("groups."+ prefix +"ButtonCompleteBar");
 				
-				float easyPercent = 1;
+				float primaryPercent = 1;
 				
 				int curLevelCount = 0;
 				for (int i = 0; i < primaryCount; i++)
@@ -297,32 +297,32 @@ namespace Swatches.Menu
 					curLevelCount++;
 				}
 				
-				easyPercent = (float)curLevelCount / primaryCount;
+				primaryPercent = (float)curLevelCount / primaryCount;
 				
-				Vector3 barSize = easyBar.transform.localScale;
-				barSize.y = 1.25f * easyPercent;
-				easyBar.transform.localScale = barSize;
+				Vector3 barSize = primaryBar.transform.localScale;
+				barSize.y = 1.25f * primaryPercent;
+				primaryBar.transform.localScale = barSize;
 				
-				Color easyColor = hues[hueIndex1];
+				Color primaryColor = hues[hueIndex1];
 				
-				if (easyPercent >= 1)
+				if (primaryPercent >= 1)
 				{
 					if (!UserData.CompletedAGroup)
 					{
 						UserData.CompletedAGroup = true;
 					}
 					
-					Material[] materials = easyGreen.renderer.materials;
+					Material[] materials = primaryButton.renderer.materials;
 					AssetCleaner.LinkAssets(s_instance, materials);
-					SetMaterialsColors(materials, easyColor);
+					SetMaterialsColors(materials, primaryColor);
 					
-					easyBar.SetActiveRecursively(false);
+					primaryBar.SetActiveRecursively(false);
 				}
 				else
 				{
-					Material[] materials = easyBar.renderer.materials;
+					Material[] materials = primaryBar.renderer.materials;
 					AssetCleaner.LinkAssets(s_instance, materials);
-					SetMaterialsColors(materials, easyColor);
+					SetMaterialsColors(materials, primaryColor);
 				}
 			}
 		}

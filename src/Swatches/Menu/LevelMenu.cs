@@ -305,7 +305,7 @@ namespace Swatches.Menu
             // the level from scratch instead of continuing.
             try
             {
-                LevelTime = (float)jsonNode["levelTime"].n;
+                LevelTime = jsonNode["levelTime"].n;
                 MovesMade = checkMovesMade;
                 EditorSwatchGrid.s_colorBlindIndex = (int)jsonNode["colorBlindIndex"].n;
 
@@ -452,9 +452,8 @@ namespace Swatches.Menu
 
             // The counter shows at most the per-day solve count, padded to two digits: 7 becomes
             // "07", while 123 stays "123".
-            int num = Mathf.Min(UserData.GetSolvesPerDay(), UserData.Solves);
-			string numStr = string.Format("{0:00}", num);
-            s_solvesTextMesh.text = numStr;
+            int solves = Mathf.Min(UserData.GetSolvesPerDay(), UserData.Solves);
+            s_solvesTextMesh.text = string.Format("{0:00}", solves);
 
             // The wand animation only reacts to a change in solve state. When solve turns off,
             // both p_stop and p_reversed are true.
@@ -739,11 +738,11 @@ namespace Swatches.Menu
 
         public static void PlaySolveEmptyAnimation()
         {
-            GUIHit mesh = ObjectRegister.Get<GUIHit>("level.wand");
-            if (mesh == null)
+            GUIHit wandButton = ObjectRegister.Get<GUIHit>("level.wand");
+            if (wandButton == null)
                 return;
 
-            AnimationState state = mesh.animation["solveEmpty"];
+            AnimationState state = wandButton.animation["solveEmpty"];
             const float SPEED = 1.0f;
 
             if (state == null)
@@ -751,16 +750,16 @@ namespace Swatches.Menu
 
             state.time = 0;
             state.speed = SPEED;
-            mesh.animation.Play("solveEmpty");
+            wandButton.animation.Play("solveEmpty");
         }
 
         public static void PlaySolveAnimation(bool p_stop, bool p_reversed)
         {
-            GUIHit mesh = ObjectRegister.Get<GUIHit>("level.wand");
-            if (mesh == null)
+            GUIHit wandButton = ObjectRegister.Get<GUIHit>("level.wand");
+            if (wandButton == null)
                 return;
 
-            Animation anim = mesh.animation;
+            Animation anim = wandButton.animation;
 
             // Playing solveEmpty, sampling it at time 0 and stopping it leaves the wand posed on
             // that clip's first frame.
@@ -1561,23 +1560,23 @@ namespace Swatches.Menu
 
             s_levelSuccess = true;
 
-            string levelIDHash = GetLevelID();
+            string levelID = GetLevelID();
             // Before any level has been finished, the result is recorded under the ID of group 0,
             // level 0. HasFinishedALevel is set only further down, so this choice must come first.
             if (!UserData.HasFinishedALevel)
-                levelIDHash = GameGlobals.Level.GetLevelID(0, 0);
+                levelID = GameGlobals.Level.GetLevelID(0, 0);
 
-            UserData.UpdateLevelBestTime(levelIDHash, s_levelTime);
+            UserData.UpdateLevelBestTime(levelID, s_levelTime);
 
             // A solve is perfect when the moves made equal the moves counted at activation.
             if (s_movesMade == s_movesNeededForPerfect)
             {
-                UserData.SetLevelPerfect(levelIDHash, true);
+                UserData.SetLevelPerfect(levelID, true);
                 s_perfectLevel = true;
             }
 
             // Upload to server
-            SwatchesServerManager.SendLevelTime(levelIDHash, s_levelTime);
+            SwatchesServerManager.SendLevelTime(levelID, s_levelTime);
             
             UnregisterButtons();
 			

@@ -136,8 +136,7 @@ public static class NoMoreSolvesMenu
             mins = 0;
         }
 
-        string time = string.Format("{0} hours {1} mins and {2} secs", hours, mins, secs);
-        s_rechargeText.text = time;
+        s_rechargeText.text = string.Format("{0} hours {1} mins and {2} secs", hours, mins, secs);
     }
 
     //========================================================

@@ -96,9 +96,9 @@ namespace Swatches.Menu
 				// float rounding.
 				if(t < pb || Mathf.Approximately(t, pb))
 				{
-					TextMesh current = ObjectRegister.Get<TextMesh>("success.personalLabel");
+					TextMesh personalLabel = ObjectRegister.Get<TextMesh>("success.personalLabel");
 					// Wraps whatever text the label already has in "new " and "!".
-					current.text = "new " + current.text + "!";
+					personalLabel.text = "new " + personalLabel.text + "!";
 				}
 					
 				if(t < wAvg || Mathf.Approximately(t, wAvg))
