@@ -63,27 +63,23 @@ public class ScreenLocator : MonoBehaviour
 			changed = true;
 			// Keeps the base gap to the left edge. A base x of -500 in a 1024-wide layout leaves a
 			// gap of 12, so x becomes -resV + 12.
-			float x = (-resV + widthHalf_Neg);
-			lpos.x = x;
+			lpos.x = -resV + widthHalf_Neg;
 		}
 		else if(m_pinRight)
 		{
 			changed = true;
-			float x = (resV + widthHalf_Pos);
-			lpos.x = x;
+			lpos.x = resV + widthHalf_Pos;
 		}
 			
 		if(m_pinBottom)
 		{
 			changed = true;
-			float y = (-resH + heightHalf_Neg);
-			lpos.y = y;
+			lpos.y = -resH + heightHalf_Neg;
 		}
 		else if(m_pinTop)
 		{
 			changed = true;
-			float y = resH + heightHalf_Pos;
-			lpos.y = y;
+			lpos.y = resH + heightHalf_Pos;
 		}
 		
 		

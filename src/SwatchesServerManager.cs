@@ -63,7 +63,6 @@ public class SwatchesServerManager : MonoBehaviour
 	}
 	private static string GetDataKey(string p_data)
 	{
-		System.DateTime now = System.DateTime.UtcNow;
 		string keyData = string.Format("{0}{1}{2}{3}{4}",
 			DataSecurity.BuildKeyPrefix(),
 			DataSecurity.DeviceID,
@@ -82,7 +81,7 @@ public class SwatchesServerManager : MonoBehaviour
 	{
 		s_lastTimeSync = Time.realtimeSinceStartup;
 		string url = m_baseUrl + "dateTimeStamp.php";
-		OpenURL(url, UpdateDateTimeStampResult, true);
+		OpenURL(url, UpdateDateTimeStampResult, URLImmediate);
 	}
 	public static void UpdateGlobals()
 	{
@@ -130,8 +129,6 @@ public class SwatchesServerManager : MonoBehaviour
     {
 		string url = m_baseUrl + "sendLevelTime.php";
 		WWWForm form = new WWWForm();
-		Dictionary<string, string> formData = new Dictionary<string, string>();
-		System.DateTime now = System.DateTime.UtcNow;
 		string levelID = p_levelID.ToLowerInvariant();
 		string score = p_score.ToString(CultureInfo.InvariantCulture);
 		form.AddField("levelID", p_levelID);
@@ -146,7 +143,6 @@ public class SwatchesServerManager : MonoBehaviour
 	{
 		string url = m_baseUrl + "sendErrorLog.php";
 		WWWForm form = new WWWForm();
-		System.DateTime now = System.DateTime.UtcNow;
 
 		form.AddField("logData", logData);
 		form.AddField("requestor", UserAgent);
@@ -186,7 +182,6 @@ public class SwatchesServerManager : MonoBehaviour
 
 		string url = m_baseUrl + "syncSaveData.php";
 		WWWForm form = new WWWForm();
-		Dictionary<string, string> formData = new Dictionary<string, string>();
 		string data = UserData.GetSyncData();
 		form.AddField ("requestor", UserAgent);
 		form.AddField("ID", DataSecurity.DeviceID);
@@ -211,7 +206,7 @@ public class SwatchesServerManager : MonoBehaviour
 		form.AddField("syncID", DataSecurity.SyncID);
 		form.AddField("key", GetDataKey(DataSecurity.SyncID));
 
-		OpenURL(url, form, GetSyncCodeResult, true);
+		OpenURL(url, form, GetSyncCodeResult, URLImmediate);
 	}
 	public static void GetNewSyncID()
 	{
@@ -225,7 +220,7 @@ public class SwatchesServerManager : MonoBehaviour
 		form.AddField("syncID", DataSecurity.SyncID);
 		form.AddField("key", GetDataKey(DataSecurity.SyncID));
 
-		OpenURL(url, form, GetSyncIDResult, true);
+		OpenURL(url, form, GetSyncIDResult, URLImmediate);
 	}
 	public static void GetSyncIDFromCode(string code)
 	{
@@ -237,7 +232,7 @@ public class SwatchesServerManager : MonoBehaviour
 		form.AddField("ID", DataSecurity.DeviceID);
         form.AddField("key", GetDataKey(code));
 
-		OpenURL(url, form, GetSyncIDResult, true);
+		OpenURL(url, form, GetSyncIDResult, URLImmediate);
 	}
 
 	public static void UpdateMultipleAverageLevelTime(string[] p_levelIDs)

@@ -103,8 +103,8 @@ public static class UserData
 		StoreItems.Add(216.ToString());	// bought encore 2 level pack
 
 		SyncItems = new List<string>();
-		SyncItems.Add(2000.ToString());	// best time
-		SyncItems.Add(2002.ToString());	// perfect solve
+		SyncItems.Add(((int)ID.BestTime).ToString());	// best time
+		SyncItems.Add(((int)ID.PerfectLevel).ToString());	// perfect solve
 	}
 
 	// ================================ SETUP / CLEANUP ===============================
@@ -522,16 +522,14 @@ public static class UserData
 
 	public static void SetLevelBestTime(string p_levelID, float p_value, bool p_save)
 	{
-		string id = p_levelID;
-		SetData(ID.BestTime, id, p_value.ToString());
+		SetData(ID.BestTime, p_levelID, p_value.ToString());
 
 		if (p_save) Save();
 	}
 
 	public static float GetLevelBestTime(string p_levelID)
 	{
-		string id = p_levelID;
-		return GetData(ID.BestTime, id, 0f);
+		return GetData(ID.BestTime, p_levelID, 0f);
 	}
 
 	public static void SetLevelPerfect(string p_levelID, bool p_value)
@@ -541,29 +539,25 @@ public static class UserData
 	
 	public static void SetLevelPerfect(string p_levelID, bool p_value, bool p_save)
 	{
-		string id = p_levelID;
-		SetData(ID.PerfectLevel, id, p_value ? "1" : "0");
+		SetData(ID.PerfectLevel, p_levelID, p_value ? "1" : "0");
 		
 		if (p_save) Save();
 	}
 	
 	public static bool GetLevelPerfect(string p_levelID)
 	{
-		string id = p_levelID;
-		return GetData(ID.PerfectLevel, id, "0") == "1";
+		return GetData(ID.PerfectLevel, p_levelID, "0") == "1";
 	}
 
 	public static void SetWorldAverageLevelTime(string p_levelID, float p_value)
 	{
 		if (p_value <= 0f) return;
-		string id = p_levelID;
-		SetData(ID.WorldAverageTime, id, p_value.ToString());
+		SetData(ID.WorldAverageTime, p_levelID, p_value.ToString());
 	}
 
 	public static float GetWorldAverageLevelTime(string p_levelID)
 	{
-		string id = p_levelID;
-		return GetData(ID.WorldAverageTime, id, 0f);
+		return GetData(ID.WorldAverageTime, p_levelID, 0f);
 	}
 
 	public static void UpdateLevelBestTime(string p_levelID, float p_value)

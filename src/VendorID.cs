@@ -30,9 +30,9 @@ public static class Flurry
 		
 		flurryClass = new AndroidJavaClass("com.flurry.android.FlurryAgent");
 		
-		string s_FlurryAppKey = "YOUR_FLURRY_API_KEY";
+		string flurryAppKey = "YOUR_FLURRY_API_KEY";
 				
-		flurryClass.CallStatic("onStartSession", currentActivity, s_FlurryAppKey);
+		flurryClass.CallStatic("onStartSession", currentActivity, flurryAppKey);
 		// The device ID doubles as the Flurry user ID.
 		SetUserID(DataSecurity.DeviceID);
 	}
