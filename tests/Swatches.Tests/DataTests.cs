@@ -1,4 +1,4 @@
-// Tests of save data, device security, the server stand-in and sync (issue 5).
+// Tests of save data, device security, the server stand-in and sync.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
